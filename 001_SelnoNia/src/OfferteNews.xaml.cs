@@ -1,0 +1,129 @@
+using SelnoNia.Helpers;
+using SelnoNia.Models;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace SelnoNia
+{
+    public partial class OfferteNews : ContentPage
+    {
+        List<ItemON> items { get; set; } = new List<ItemON>();
+        List<Item_ON> _items { get; set; } = new List<Item_ON>();
+
+        public OfferteNews()
+        {
+            InitializeComponent();
+            Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
+            NavigationPage.SetTitleIcon(this, "logo_top1.png");
+        }
+
+        private void listView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+		{
+
+            if (listView.SelectedItem == null)
+                return;
+
+            // The chosen entry is handed over through App.selectedItemON, so it must be set before
+            // DettaglioON is created and pushed.
+            App.selectedItemON = (Item_ON)listView.SelectedItem;
+
+            // Clearing the selection lets the same entry be chosen again, and it raises
+            // ItemSelected a second time with a null item, which the check above ignores.
+            listView.SelectedItem = null;
+            Navigation.PushAsync(new DettaglioON());
+        }
+
+        private void loadON()
+		{
+            ICustomWebRequest WebRequest = DependencyService.Get<ICustomWebRequest>();
+            WebRequest.Create(App.SitoWeb + "offerte.php", "application/x-www-form-urlencoded", "POST",-1);
+            var imp = new Models.Impostazioni();
+            imp.Load();
+            // The body is form-encoded to match the content type, e.g. Id_Struttura 5 gives
+            // "Id_Struttura=5".
+            string body = "Id_Struttura=" + imp.Id_Struttura.ToString();
+            var body_bytes = Encoding.UTF8.GetBytes(body);
+            WebRequest.WriteToStream(body_bytes, 0, body_bytes.Length);
+            string response;
+            WebRequest.GetResponse(out response);
+            try
+            {
+                items = JsonConvert.DeserializeObject<List<ItemON>>(response);
+                int i = 0;
+                foreach (ItemON IT in items)
+                {
+                    // Even positions get grey and odd ones white, so rows 0 and 2 are #eeeeee and
+                    // row 1 is #ffffff.
+                    if (i % 2 == 0)
+                    {
+                        IT.bgColor = "#eeeeee";
+                    }
+                    else
+                    {
+                        IT.bgColor = "#ffffff";
+                    }
+                    // The bound item carries the date as dd/MM/yyyy text and prefixes App.Upload
+                    // to the image and attachment paths.
+                    _items.Add(
+                        new
+                        Item_ON
+                        {
+                            Titolo_ON = IT.Titolo_ON,
+                            Descrizione_ON = IT.Descrizione_ON,
+                            Data_ON = IT.Data_ON.ToString("dd/MM/yyyy"),
+                            Immagine_ON = App.Upload + IT.Immagine_ON,
+                            Allegato_ON = App.Upload + IT.Allegato_ON,
+                            bgColor = IT.bgColor
+                        }
+                    );
+                    i++;
+                }
+            }
+            catch (Exception ex)
+            {
+                var error = ex.Message;
+                DisplayAlert("Errore", error, "Ok");
+            }
+        }
+        protected async override void OnAppearing()
+        {
+            base.OnAppearing();
+        }
+
+        protected async override void OnSizeAllocated(double width, double height)
+        {
+            base.OnSizeAllocated(width, height);
+
+            Loading.IsVisible = true;
+            Loading.IsRunning = true;
+            // The blocking web request runs off the UI thread so the spinner keeps turning.
+            await Task.Run(() =>
+            {
+                loadON();
+                return;
+            });
+            // The list is bound only after loading finishes, so it never shows a half-built list.
+            listView.ItemsSource = _items;
+            Loading.IsVisible = false;
+            Loading.IsRunning = false;
+            // Once loading ends, any modal page still open is closed.
+            if (Navigation.ModalStack.Count >= 1)
+            {
+                await Navigation.PopModalAsync();
+            }
+        }
+        void ToolbarItem_Clicked(System.Object sender, System.EventArgs e)
+        {
+            Navigation.PushAsync(new SaldoPunti());
+        }
+        void Handle_Activated(System.Object sender, System.EventArgs e)
+        {
+            ((Application.Current as App).MainPage as MainPage).IsPresented = true;
+        }
+    }
+}
