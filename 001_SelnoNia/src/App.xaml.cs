@@ -1,7 +1,8 @@
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using SelnoNia.DataModel;
+using Application = Xamarin.Forms.Application;
+using MasterDetailPage = Xamarin.Forms.MasterDetailPage;
 
 namespace SelnoNia
 {

@@ -1,12 +1,12 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
-using System.Web.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 
 namespace SelnoNia

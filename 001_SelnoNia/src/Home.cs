@@ -5,10 +5,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Application = Xamarin.Forms.Application;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace SelnoNia
 {
-	[global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Home.xaml")]
 	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 	public partial class Home : global::Xamarin.Forms.ContentPage
 	{
@@ -95,7 +95,7 @@ namespace SelnoNia
 			isRunning = true;
 
 			await Navigation.PushModalAsync(new WaitPage());
-			await Navigation.PushAsync(new FidelityCard());
+			await Navigation.PushAsync(new SaldoPunti());
 			isRunning = false;
 		}
 

@@ -34,7 +34,7 @@ namespace SelnoNia
         void TapGestureRecognizer_Tapped_1(System.Object sender, System.EventArgs e)
         {
             App.MasterDetail.IsPresented = false;
-            App.MasterDetail.Detail.Navigation.PushAsync(new FidelityCard());
+            App.MasterDetail.Detail.Navigation.PushAsync(new SaldoPunti());
         }
 
         void TapGestureRecognizer_Tapped_2(System.Object sender, System.EventArgs e)

@@ -89,7 +89,7 @@ namespace SelnoNia
             cwr.WriteToStream(contentBytes, 0, contentBytes.Length);
 
             string response;
-            int responseCode = cwr.GetResponse(out response);
+            bool responseCode = cwr.GetResponse(out response);
 
 
             try

@@ -3,6 +3,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Plugin.Connectivity;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace SelnoNia
 {

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using SelnoNia.Helpers;
 using SelnoNia.Models;
 using System.Text;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace SelnoNia
 {

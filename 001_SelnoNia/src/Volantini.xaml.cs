@@ -9,6 +9,7 @@ using SelnoNia.Models;
 using System.Threading.Tasks;
 using System.Net.Http;
 using System.Text;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace SelnoNia
 {

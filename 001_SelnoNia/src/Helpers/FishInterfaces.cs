@@ -9,7 +9,7 @@ namespace SelnoNia.Helpers
         /// <summary>
         /// Length defaults to -1 when no content length is given.
         /// </summary>
-        void Create(string requestUriString, string contentType, string Method, long Length = -1);
+        void Create(string requestUriString, string contentType = "application/x-www-form-urlencoded", string Method = "POST", long Length = -1);
         void WriteToStream(byte[] buffer, int offset, int length);
 
         bool GetResponse(out string response);
