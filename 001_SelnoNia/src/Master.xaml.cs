@@ -27,10 +27,6 @@ namespace SelnoNia
             App.MasterDetail.Detail.Navigation.PushAsync(new PuntiVendita(false));
         }
 
-        /// <summary>
-        /// No image or label in Master.xaml is bound to this handler or to
-        /// TapGestureRecognizer_Tapped_6, so the menu never reaches them.
-        /// </summary>
         void TapGestureRecognizer_Tapped_1(System.Object sender, System.EventArgs e)
         {
             App.MasterDetail.IsPresented = false;

@@ -4,6 +4,10 @@ using System.IO;
 using System.Net;
 using SelnoNia.Helpers;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SelnoNia.Droid.CustomWebRequest))]
+[assembly: Xamarin.Forms.Dependency(typeof(SelnoNia.Droid.FileHelper))]
+[assembly: Xamarin.Forms.Dependency(typeof(SelnoNia.Droid.DownloadHelper<SelnoNia.Models.CustomImage>))]
+
 namespace SelnoNia.Droid
 {
     /// <summary>

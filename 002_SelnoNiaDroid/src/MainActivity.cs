@@ -14,7 +14,7 @@ namespace SelnoNia.Droid
     /// Orientation and screen size changes are handled here rather than recreating the activity,
     /// which keeps the Forms app alive; the screen stays portrait.
     /// </summary>
-    [Activity(Label = "SelnoNia", Icon = "@mipmap/icon", Theme = "@style/MainTheme", MainLauncher = false, ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
+    [Activity(Label = "SelnoNia", Icon = "@mipmap/icon", Theme = "@style/MainTheme", MainLauncher = true, ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     
     public class MainActivity : FormsAppCompatActivity
     {
