@@ -131,7 +131,9 @@ namespace SelnoNia.Droid
 
         public string getPath(string fileName)
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), fileName);
+            // The app's home folder: Personal on Android, the user's profile under .NET, where
+            // Personal is a Documents folder that need not exist.
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), fileName);
         }
 
         /// <summary>

@@ -109,7 +109,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("no isolated storage on this device");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage();
 
         /// <summary>The phone hands the link to its browser or dialler; here it is printed.</summary>
         public void OpenUriAction(Uri uri) => Console.WriteLine(">> open " + uri);
@@ -132,6 +132,27 @@ namespace Xamarin.Forms.Platform.Android
 
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) =>
             new SizeRequest(new Size(Math.Min(widthConstraint, PhoneScreen.Width), 40));
+    }
+
+    /// <summary>The app's private storage: a folder under the user's local data.</summary>
+    class AppStorage : IIsolatedStorageFile
+    {
+        static readonly string root = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "SelnoNia");
+
+        static string Full(string path) => Path.Combine(root, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     class LooperTicker : Ticker

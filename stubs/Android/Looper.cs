@@ -86,9 +86,10 @@ namespace Android.OS
                     lastWork = DateTime.UtcNow;
                     continue;
                 }
-                if (IdleHandler != null && IdleHandler(Volatile.Read(ref operations), DateTime.UtcNow - lastWork))
+                bool acted = false;
+                Run(() => acted = IdleHandler != null && IdleHandler(Volatile.Read(ref operations), DateTime.UtcNow - lastWork));
+                if (acted)
                 {
-                    Run(AfterWork);
                     lastWork = DateTime.UtcNow;
                     continue;
                 }

@@ -236,7 +236,7 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var item in page.ToolbarItems)
             {
                 string name = !string.IsNullOrEmpty(item.Text) ? item.Text : ImageName(item.IconImageSource);
-                Control(item.IsEnabled, "toolbar " + name, 0, null, _ => ((IMenuItemController)item).Activate());
+                Tappable(item.IsEnabled, "toolbar " + name, 0, null, () => ((IMenuItemController)item).Activate());
             }
             Walk(page, 0, false);
             if (alerts.Count > 0)
@@ -250,6 +250,15 @@ namespace Xamarin.Forms.Platform.Android
             lines.Add("");
             Console.Write(string.Join("\n", lines) + "\n");
         }
+
+        /// <summary>A control that is tapped; it takes no text.</summary>
+        void Tappable(bool enabled, string text, int depth, VisualElement element, Action tap) =>
+            Control(enabled, text, depth, element, typed =>
+            {
+                if (typed != null)
+                    throw new ArgumentException("this element takes no text: give its number alone");
+                tap();
+            });
 
         void Control(bool enabled, string text, int depth, VisualElement element, Action<string> act)
         {
@@ -271,7 +280,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 var view = (View)element;
                 string what = element is Image image ? "image " + ImageName(image.Source) : string.Join(" | ", Texts(element));
-                Control(enabled, what, depth, view, _ => taps.ForEach(t => t.SendTapped(view)));
+                Tappable(enabled, what, depth, view, () => taps.ForEach(t => t.SendTapped(view)));
                 return;
             }
             switch (element)
@@ -282,24 +291,24 @@ namespace Xamarin.Forms.Platform.Android
                     {
                         var cell = cells[i];
                         int index = i;
-                        Control(enabled && cell.IsEnabled, "row: " + string.Join(" | ", Texts(cell)), depth, list, _ => list.NotifyRowTapped(index, cell));
+                        Tappable(enabled && cell.IsEnabled, "row: " + string.Join(" | ", Texts(cell)), depth, list, () => list.NotifyRowTapped(index, cell));
                         Walk(cell, depth + 1, true);
                     }
                     return;
                 case Button button:
-                    Control(enabled, "button " + button.Text, depth, button, _ => ((IButtonController)button).SendClicked());
+                    Tappable(enabled, "button " + button.Text, depth, button, () => ((IButtonController)button).SendClicked());
                     return;
                 case Entry entry:
-                    Control(enabled, "entry " + entry.Placeholder + ": " + Shown(entry.Text, entry.IsPassword), depth, entry, text => Type(entry, text));
+                    Control(enabled, "entry" + (string.IsNullOrEmpty(entry.Placeholder) ? "" : " " + entry.Placeholder) + ": " + Shown(entry.Text, entry.IsPassword), depth, entry, text => Type(entry, text));
                     return;
                 case Editor editor:
-                    Control(enabled, "editor " + editor.Placeholder + ": " + Shown(editor.Text, false), depth, editor, text => Type(editor, text));
+                    Control(enabled, "editor" + (string.IsNullOrEmpty(editor.Placeholder) ? "" : " " + editor.Placeholder) + ": " + Shown(editor.Text, false), depth, editor, text => Type(editor, text));
                     return;
                 case Switch toggle:
-                    Control(enabled, "switch " + (toggle.IsToggled ? "on" : "off"), depth, toggle, _ => toggle.IsToggled = !toggle.IsToggled);
+                    Tappable(enabled, "switch " + (toggle.IsToggled ? "on" : "off"), depth, toggle, () => toggle.IsToggled = !toggle.IsToggled);
                     return;
                 case Picker picker:
-                    Control(enabled, "picker " + picker.Title + ": " + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "-") + " (" + string.Join(" | ", picker.Items) + ")", depth, picker, text => Pick(picker, text));
+                    Control(enabled, "picker" + (string.IsNullOrEmpty(picker.Title) ? "" : " " + picker.Title) + ": " + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "-") + " (" + string.Join(" | ", picker.Items) + ")", depth, picker, text => Pick(picker, text));
                     return;
                 case DatePicker date:
                     Control(enabled, "date " + date.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), depth, date, text => date.Date = Parse(text, "yyyy-MM-dd", "a date as yyyy-MM-dd"));
@@ -322,6 +331,12 @@ namespace Xamarin.Forms.Platform.Android
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning)
                         Line("(loading...)", depth);
+                    return;
+                case StackLayout row when row.Orientation == StackOrientation.Horizontal && !inRow
+                    && row.Children.Where(c => c.IsVisible).All(c => c is Label && c.GestureRecognizers.Count == 0):
+                    string joined = string.Join(" ", row.Children.Where(c => c.IsVisible).Select(c => LabelText((Label)c)?.Trim()).Where(t => !string.IsNullOrEmpty(t)));
+                    if (joined.Length > 0)
+                        Line(joined, depth);
                     return;
                 case Label label:
                     if (!inRow)
