@@ -96,7 +96,7 @@ namespace SelnoNia
             foreach (string item in arr_split)
             {
                 string[] p_item = item.Split(char.Parse("="));
-                string key = p_item[0].Substring(p_item[0].IndexOf("#") + 1);
+                string key = p_item[0].Substring(p_item[0].IndexOf(inpTrimChar) + 1);
                 
                 switch (key)
                 {
