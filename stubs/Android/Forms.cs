@@ -137,7 +137,7 @@ namespace Xamarin.Forms.Platform.Android
     /// <summary>The app's private storage: a folder under the user's local data.</summary>
     class AppStorage : IIsolatedStorageFile
     {
-        static readonly string root = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "SelnoNia");
+        static readonly string root = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData, System.Environment.SpecialFolderOption.Create), "SelnoNia");
 
         static string Full(string path) => Path.Combine(root, path);
 

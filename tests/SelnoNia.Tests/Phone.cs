@@ -2,12 +2,13 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Xunit;
 
 namespace SelnoNia.Tests
 {
     /// <summary>
     /// Runs the app as a user does: the launcher started as a process, fed commands on standard input,
-    /// with a settings folder of its own. Returns what it printed.
+    /// with a home folder of its own, so its settings.ini is apart from every other run.
     /// </summary>
     static class Phone
     {
@@ -18,7 +19,8 @@ namespace SelnoNia.Tests
         public static string Built(string project) =>
             Path.Combine(Root, "stubs", project, "bin", Configuration, "net10.0", project + ".dll");
 
-        public static string Run(string server, string home, params string[] commands)
+        /// <summary>Starts the app against the given server, types the commands, and returns what it showed.</summary>
+        public static Session Run(string server, string home, params string[] commands)
         {
             var start = new ProcessStartInfo("dotnet")
             {
@@ -41,10 +43,13 @@ namespace SelnoNia.Tests
                 process.Kill(true);
                 throw new TimeoutException("the app did not end: " + output.Result);
             }
-            return output.Result + error.Result;
+            var session = new Session(output.Result + error.Result);
+            Assert.DoesNotContain("the app has stopped", session.Output);
+            return session;
         }
 
-        public static string WithoutServer(params string[] commands) => Run("http://127.0.0.1:1/", null, commands);
+        /// <summary>The app with the shop's server on this machine.</summary>
+        public static Session Walk(params string[] commands) => Run(ShopServer.Url, null, commands);
 
         public static string NewHome()
         {
@@ -53,21 +58,35 @@ namespace SelnoNia.Tests
             return home;
         }
 
-        /// <summary>The screen printed after the given command (the last one when null).</summary>
-        public static string Screen(string output, string afterCommand = null)
-        {
-            var screens = output.Split("\n> ");
-            if (afterCommand == null)
-                return screens.Last();
-            return screens.Last(s => s.StartsWith(afterCommand + "\n"));
-        }
-
         static string FindRoot()
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "SelnoNia.sln")))
                 dir = dir.Parent;
             return dir.FullName;
+        }
+    }
+
+    /// <summary>What one run of the app printed: the first screen, then what followed each command.</summary>
+    sealed class Session
+    {
+        readonly string[] chunks;
+
+        public Session(string output)
+        {
+            Output = output;
+            chunks = output.Split("\n> ");
+        }
+
+        public string Output { get; }
+
+        public string Start => chunks[0];
+
+        /// <summary>What the app showed after the command at that index, the command's own line left out.</summary>
+        public string After(int command)
+        {
+            string chunk = chunks[command + 1];
+            return chunk.Substring(chunk.IndexOf('\n') + 1).TrimEnd('\n') + "\n";
         }
     }
 }

@@ -7,18 +7,21 @@ namespace SelnoNia.Tests
         [Fact]
         public void LauncherShowsHomeTilesAndSideMenu()
         {
-            string output = Phone.WithoutServer("menu", "back");
+            var run = Phone.Run("http://127.0.0.1:1/", null, "menu", "22", "back", "1", "Ok");
 
-            string home = Phone.Screen(output.Split("\n> ")[0]);
-            Assert.StartsWith("== Home ==", home);
+            Assert.StartsWith("== Home ==", run.Start);
             foreach (var tile in new[] { "image icon_puntivendita", "Punti", "Offerte & ", "Volantini", "Ricette &", "Prodotti", "Bramemex", "Prenota" })
-                Assert.Contains("] " + tile + "\n", home);
+                Assert.Contains("] " + tile + "\n", run.Start);
 
-            string menu = Phone.Screen(output, "menu");
-            Assert.Contains("== Master", menu);
+            Assert.StartsWith("== Master", run.After(0));
             foreach (var entry in new[] { "Punti Vendita", "Offerte & News", "Volantini", "Ricette & Gourmet", "Fidelity Card", "Saldo Punti", "I miei ordini", "Profilo", "Facebook", "Instagram", "Google Plus" })
-                Assert.Contains("] " + entry, menu);
-            Assert.StartsWith("back\n== Home ==", Phone.Screen(output, "back"));
+                Assert.Contains("] " + entry + "\n", run.After(0));
+            Assert.StartsWith(">> open https://www.facebook.com/ExampleStore/", run.After(1));
+            Assert.StartsWith("== Home ==", run.After(2));
+
+            // No server: the tile's page says why it has nothing to show.
+            Assert.Contains("-- alert: Errore --", run.After(3));
+            Assert.StartsWith("== PuntiVendita ==", run.After(4));
         }
     }
 }
