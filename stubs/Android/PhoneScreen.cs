@@ -44,12 +44,12 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>Idle: nothing queued, and every handler finished or waiting on an open alert, or on
-        /// the user for a while. Then the screen is shown and the next command read.</summary>
+        /// the user (nothing else happening for a while). Then the screen is shown and the next command read.</summary>
         bool OnIdle(int running, TimeSpan quiet)
         {
             if (app == null)
                 return false;
-            bool idle = running == 0 || (alerts.Count > 0 && running <= alerts.Count) || quiet > WaitingOnUser;
+            bool idle = running == 0 || (alerts.Count > 0 && running <= alerts.Count) || (quiet > WaitingOnUser && NoBackgroundWork());
             if (!idle)
                 return false;
             if (dirty)
@@ -69,6 +69,14 @@ namespace Xamarin.Forms.Platform.Android
             dirty = refusal == null;
             UpdatePages();
             return true;
+        }
+
+        /// <summary>No worker thread busy and none queued: a handler still running waits on the user.</summary>
+        static bool NoBackgroundWork()
+        {
+            System.Threading.ThreadPool.GetMaxThreads(out int max, out _);
+            System.Threading.ThreadPool.GetAvailableThreads(out int available, out _);
+            return available == max && System.Threading.ThreadPool.PendingWorkItemCount == 0;
         }
 
         // ---- pages: each that becomes visible is enabled and laid out once, and sent Appearing ----
