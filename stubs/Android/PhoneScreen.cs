@@ -387,14 +387,12 @@ namespace Xamarin.Forms.Platform.Android
 
         static string Coordinates(Position position) => position.Latitude.ToString(CultureInfo.InvariantCulture) + "," + position.Longitude.ToString(CultureInfo.InvariantCulture);
 
-        /// <summary>The texts an element shows, in order: labels, cells' texts and buttons.</summary>
+        /// <summary>The texts an element shows, in order: its labels' texts; a button's own stay out.</summary>
         static IEnumerable<string> Texts(Element element)
         {
             if (element is VisualElement visual && !visual.IsVisible)
                 yield break;
-            string own = element is Label label ? LabelText(label)
-                : element is TextCell cell ? (cell.Text + (string.IsNullOrEmpty(cell.Detail) ? "" : " " + cell.Detail))
-                : null;
+            string own = element is Label label ? LabelText(label) : null;
             if (!string.IsNullOrWhiteSpace(own))
                 yield return own;
             if (element is Button)

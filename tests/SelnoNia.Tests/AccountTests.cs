@@ -16,8 +16,6 @@ namespace SelnoNia.Tests
             return home;
         }
 
-        static string Code(string reply) => Regex.Match(reply, "\"CodiceCarrello\":\"(\\w+)\"").Groups[1].Value;
-
         [Fact]
         public void SideMenuReachesItsPagesGuardsTheAccountAndOpensTheLinks()
         {
@@ -74,12 +72,12 @@ namespace SelnoNia.Tests
         public void OrdersListNewestFirstAndOpenTheirLines()
         {
             var user = ShopServer.NewUser();
-            string pickup = Code(ShopServer.Post("crea_carrello.php", "Id_Struttura=1"));
+            string pickup = ShopServer.CartCode(ShopServer.Post("crea_carrello.php", "Id_Struttura=1"));
             ShopServer.Post("insert_carrello.php", "Codice_Carrello=" + pickup + "&Tipo_Prodotto=1&Id_Prodotto= 201&Prodotto=Spaghetti alle vongole&Quantita=2&Peso=0.70&Costo=18.00");
             ShopServer.Post("update_idutente.php", "Id_Utente=" + user.Id + "&Codice_Carrello=" + pickup);
             ShopServer.Post("update_carrello.php", "Codice_Carrello=" + pickup + "&Sede=11&DataRitiro_Carrello=2026-12-20&Ritiro=17:30:00");
             ShopServer.Post("update_carrello_pagato.php", "Codice_Carrello=" + pickup);
-            string delivery = Code(ShopServer.Post("crea_carrello.php", "Id_Struttura=3"));
+            string delivery = ShopServer.CartCode(ShopServer.Post("crea_carrello.php", "Id_Struttura=3"));
             ShopServer.Post("insert_carrello.php", "Codice_Carrello=" + delivery + "&Tipo_Prodotto=2&Id_Prodotto= 1&Prodotto=Falanghina del Sannio&Quantita=3&Costo=36.00");
             ShopServer.Post("update_idutente.php", "Id_Utente=" + user.Id + "&Codice_Carrello=" + delivery);
             ShopServer.Post("update_carrello2.php", "Codice_Carrello=" + delivery + "&Indirizzo=Via Roma 1&DataRitiro_Carrello=2026-12-21&Note=");

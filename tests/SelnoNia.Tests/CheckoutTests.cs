@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using Xunit;
 
 namespace SelnoNia.Tests
@@ -8,8 +7,6 @@ namespace SelnoNia.Tests
     /// <summary>From the cart to the order: login, registration, pickup or delivery.</summary>
     public class CheckoutTests
     {
-        static string Settings(string home) => File.ReadAllText(Path.Combine(home, "settings.ini"));
-
         static string Day(DateTime date) => date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
         [Fact]
@@ -165,7 +162,7 @@ namespace SelnoNia.Tests
             Assert.Contains("Ordine effettuato!", run.After(done));
             Assert.StartsWith("== Home ==", run.After(back));
 
-            Assert.Contains("\"CodiceCarrello\":\"\",\"Carrello_Items\":0", Settings(home));
+            Assert.Contains("\"CodiceCarrello\":\"\",\"Carrello_Items\":0", Phone.Settings(home));
             string orders = ShopServer.Post("list_ordini_cliente.php", "Id_Cliente=" + user.Id);
             Assert.Contains("\"Data_Ritiro\":\"" + Day(weekday) + "\",\"Ora_Ritiro\":\"17:30:00\"", orders);
             Assert.Contains("\"TipoRC\":1", orders);
@@ -192,7 +189,7 @@ namespace SelnoNia.Tests
             Assert.Contains("Ordine Effettuato!", run.After(done));
             Assert.StartsWith("== Home ==", run.After(back));
 
-            Assert.Contains("\"CodiceCarrello\":\"\",\"Carrello_Items\":0", Settings(home));
+            Assert.Contains("\"CodiceCarrello\":\"\",\"Carrello_Items\":0", Phone.Settings(home));
             Assert.Contains("\"TipoRC\":2", ShopServer.Post("list_ordini_cliente.php", "Id_Cliente=" + user.Id));
         }
     }

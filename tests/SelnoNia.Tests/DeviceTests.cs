@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 using SelnoNia.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -17,7 +16,7 @@ namespace SelnoNia.Tests
     /// </summary>
     public class DeviceTests
     {
-        static string Settings => File.ReadAllText(Path.Combine(StandInPlatform.Home, "settings.ini"));
+        static string Settings => Phone.Settings(StandInPlatform.Home);
 
         static List<string> Alerts(Page page)
         {
@@ -58,7 +57,7 @@ namespace SelnoNia.Tests
         [Fact]
         public void PaymentPageStaysUnpaidUntilItsWebViewReachesSuccessOrCancel()
         {
-            string code = Regex.Match(ShopServer.Post("crea_carrello.php", "Id_Struttura=1"), "\"CodiceCarrello\":\"(\\w+)\"").Groups[1].Value;
+            string code = ShopServer.CartCode(ShopServer.Post("crea_carrello.php", "Id_Struttura=1"));
             ShopServer.Post("insert_carrello.php", "Codice_Carrello=" + code + "&Tipo_Prodotto=1&Id_Prodotto= 101&Prodotto=Insalata di mare&Quantita=1&Peso=0.20&Costo=6.50");
             StandInPlatform.OnUiThread(() => new Impostazioni { CodiceCarrello = code, Carrello_Items = 1, Id_Struttura = 1 }.Save());
             App.PayPalOk = false;

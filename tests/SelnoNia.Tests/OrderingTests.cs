@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 namespace SelnoNia.Tests
@@ -6,8 +5,6 @@ namespace SelnoNia.Tests
     /// <summary>Choosing a store and filling the cart with dishes and wines.</summary>
     public class OrderingTests
     {
-        static string Settings(string home) => File.ReadAllText(Path.Combine(home, "settings.ini"));
-
         [Fact]
         public void StoreChoiceSaysHowItServesAndIsRefusedWhileTheCartHoldsItems()
         {
@@ -59,7 +56,7 @@ namespace SelnoNia.Tests
             Assert.Contains("Spaghetti alle vongole è stato aggiunto al carrello!", run.After(added));
             Assert.Contains("[1] toolbar carrello10\n", run.After(ten));
 
-            string code = System.Text.RegularExpressions.Regex.Match(Settings(home), "\"CodiceCarrello\":\"(\\w+)\"").Groups[1].Value;
+            string code = ShopServer.CartCode(Phone.Settings(home));
             Assert.Equal("12", ShopServer.Post("controlla_carrello.php", "Codice_Carrello=" + code));
         }
 

@@ -51,6 +51,9 @@ namespace SelnoNia.Tests
         /// <summary>The app with the shop's server on this machine.</summary>
         public static Session Walk(params string[] commands) => Run(ShopServer.Url, null, commands);
 
+        /// <summary>The settings the app saved in that home folder.</summary>
+        public static string Settings(string home) => File.ReadAllText(Path.Combine(home, "settings.ini"));
+
         public static string NewHome()
         {
             var home = Path.Combine(Path.GetTempPath(), "selnonia-" + Guid.NewGuid().ToString("N"));

@@ -22,6 +22,9 @@ namespace SelnoNia.Tests
             return http.PostAsync(Url + "app/" + endpoint, body).Result.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>The cart code in a reply or in saved settings.</summary>
+        public static string CartCode(string json) => System.Text.RegularExpressions.Regex.Match(json, "\"CodiceCarrello\":\"(\\w+)\"").Groups[1].Value;
+
         /// <summary>A user of its own for a test that changes what the server keeps: its email, password and phone.</summary>
         public static (string Email, string Password, string Phone, int Id) NewUser()
         {
