@@ -23,6 +23,7 @@ namespace Xamarin.Forms.Platform.Android
         readonly List<AlertArguments> alerts = new List<AlertArguments>();
         readonly List<(VisualElement Element, Action<string> Act)> controls = new List<(VisualElement, Action<string>)>();
         readonly List<string> lines = new List<string>();
+        readonly HashSet<NavigationPage> navigationPages = new HashSet<NavigationPage>();
         Application app;
         bool dirty = true;
 
@@ -98,6 +99,13 @@ namespace Xamarin.Forms.Platform.Android
                     page.SendDisappearing();
                 foreach (var page in added)
                 {
+                    if (page is NavigationPage navigation && navigationPages.Add(navigation))
+                    {
+                        INavigationPageController controller = navigation;
+                        controller.PushRequested += Transition;
+                        controller.PopRequested += Transition;
+                        controller.PopToRootRequested += Transition;
+                    }
                     if (!page.IsPlatformEnabled)
                     {
                         page.IsPlatformEnabled = true;
@@ -106,6 +114,14 @@ namespace Xamarin.Forms.Platform.Android
                     page.SendAppearing();
                 }
             }
+        }
+
+        /// <summary>As the phone's page transition does, a push or pop ends on a later turn of the UI thread.</summary>
+        void Transition(object sender, NavigationRequestedEventArgs e)
+        {
+            var done = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            looper.Post(() => done.SetResult(true));
+            e.Task = done.Task;
         }
 
         List<Page> VisiblePages()

@@ -35,7 +35,9 @@ namespace SelnoNia.Tests
             int dishes = s.Do("5");
             int search = s.Do("4 VONG", "5");
             int all = s.Do("4 ", "5");
-            int dish = s.Do("6");
+            s.Do("6", "back");
+            int other = s.Do("7");
+            int dish = s.Do("back", "6");
             int floor = s.Do("3");
             int two = s.Do("4");
             int added = s.Do("5");
@@ -48,6 +50,7 @@ namespace SelnoNia.Tests
             Assert.Contains("[6] row: Spaghetti alle vongole\n[7] row: Risotto alla pescatora\n", run.After(dishes));
             Assert.EndsWith("[6] row: Spaghetti alle vongole\n", run.After(search));
             Assert.Contains("[7] row: Risotto alla pescatora", run.After(all));
+            Assert.Contains("menu.png\nRisotto alla pescatora\nPorzioni\n", run.After(other));
             Assert.Contains("Totale: € \n9.00\nPeso*:\nKg\n0.35\n", run.After(dish));
             Assert.Contains("[3] button -\n1\n", run.After(floor));
             Assert.Contains("[3] button -\n2\n", run.After(two));
