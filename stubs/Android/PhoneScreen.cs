@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Android.OS;
 using Plugin.Connectivity;
 using Xamarin.Forms.Internals;
@@ -119,7 +120,7 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>As the phone's page transition does, a push or pop ends on a later turn of the UI thread.</summary>
         void Transition(object sender, NavigationRequestedEventArgs e)
         {
-            var done = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            var done = new TaskCompletionSource<bool>();
             looper.Post(() => done.SetResult(true));
             e.Task = done.Task;
         }

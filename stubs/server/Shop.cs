@@ -108,7 +108,7 @@ namespace SelnoNia.Server
                     case "get_consegna_carrello.php":
                         return Json(new { Consegna = (double)data["Consegna"], Msg = (string)data["MsgConsegna"] });
                     case "check_cap.php":
-                        bool served = data["Strutture"].AsArray().Any(s => (int)s["Item"]["Id_Struttura"] == Int("Id_Struttura") && s["CAP"].AsArray().Any(c => (string)c == field("CAP").Trim()));
+                        bool served = Store(Int("Id_Struttura"))?["CAP"].AsArray().Any(c => (string)c == field("CAP").Trim()) == true;
                         return served ? "{\"CAP\":true}" : "{\"CAP\":false}";
                     case "login_utente.php":
                         return (FindUser(field("Username"), field("Password"))?.Id_Utente ?? 0).ToString(Inv);
@@ -157,13 +157,10 @@ namespace SelnoNia.Server
                             c.TipoRC = 2; c.Indirizzo = field("Indirizzo"); c.Data_Ritiro = field("DataRitiro_Carrello"); c.Note = field("Note");
                         });
                     case "update_carrello_pagato.php":
-                        var paid = OpenCart(field("Codice_Carrello"));
-                        if (paid == null)
-                            return "Carrello non trovato.";
-                        paid.Ordinato = true;
-                        paid.Numero_Ordine = DateTime.Now.Year + "/" + (nextOrder++).ToString("0000", Inv);
-                        paid.Data = DateTime.Now;
-                        return "OK";
+                        return Schedule(field("Codice_Carrello"), c =>
+                        {
+                            c.Ordinato = true; c.Numero_Ordine = DateTime.Now.Year + "/" + (nextOrder++).ToString("0000", Inv); c.Data = DateTime.Now;
+                        });
                     case "list_ordini_cliente.php":
                         return Json(carts.Values.Where(c => c.Ordinato && c.Id_Utente == Int("Id_Cliente")).OrderByDescending(c => c.Data).Select(Order));
                     case "saldo.php":
@@ -195,15 +192,17 @@ namespace SelnoNia.Server
 
         IEnumerable<JsonNode> Wines(Func<JsonNode, bool> keep) => List("Cantina").Where(keep);
 
+        JsonNode Store(int store) => data["Strutture"].AsArray().FirstOrDefault(s => (int)s["Item"]["Id_Struttura"] == store);
+
         IEnumerable<object> Sedi(int store)
         {
-            var found = data["Strutture"].AsArray().FirstOrDefault(s => (int)s["Item"]["Id_Struttura"] == store);
+            var found = Store(store);
             if (found == null)
                 return Array.Empty<object>();
             return new object[] { new { Id_Struttura = store, Nome_Struttura = (string)found["Item"]["Nome_Struttura"] } }.Concat(found["Sedi"].AsArray());
         }
 
-        string StoreName(int store) => (string)data["Strutture"].AsArray().FirstOrDefault(s => (int)s["Item"]["Id_Struttura"] == store)?["Item"]["Nome_Struttura"] ?? "";
+        string StoreName(int store) => (string)Store(store)?["Item"]["Nome_Struttura"] ?? "";
 
         string Image(int type, int product)
         {
