@@ -43,16 +43,14 @@ namespace SelnoNia
             wr.WriteToStream(bytes, 0, bytes.Length);
             string resp;
             wr.GetResponse(out resp);
-            // The total is reset before parsing, so a failed response leaves it at 0 rather than
-            // at the previous cart's value.
+            // The total and count are reset before parsing, so a failed response leaves both at 0
+            // rather than at the previous cart's values.
             Totale = 0.0;
+            qnt = 0;
             try
             {
                 items = JsonConvert.DeserializeObject<List<ItemCarrello>>(resp);
                 int i = 0;
-                // qnt is reset inside the try. If deserialization throws, qnt keeps the previous
-                // load's count while Totale is already 0.
-                qnt = 0;
                 foreach (ItemCarrello item in items)
                 {
                     // The server returns a relative image path; it is prefixed with the upload
@@ -83,7 +81,8 @@ namespace SelnoNia
             catch(Exception ex)
             {
                 string msg = ex.Message;
-                DisplayAlert("Errore", msg, "Ok");
+                // OnAppearing runs this inside Task.Run, so the alert goes to the UI thread.
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", msg, "Ok"));
             }
         }
 

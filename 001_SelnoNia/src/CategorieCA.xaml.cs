@@ -72,6 +72,9 @@ namespace SelnoNia
             try
             {
                 items = JsonConvert.DeserializeObject<List<Item_CategorieCA>>(risposta);
+                // Each load fills a list of its own and shows it whole, so a second size allocation
+                // never adds the rows again.
+                var righe = new List<Item_CategorieCA>();
 
                 int i = 0;
                 foreach (Item_CategorieCA item in items)
@@ -89,7 +92,7 @@ namespace SelnoNia
 
                     // The copy prefixes the icon name with App.Upload, so the CachedImage binds to
                     // the full path. The entries in items keep the bare name.
-                    _items.Add(new Item_CategorieCA()
+                    righe.Add(new Item_CategorieCA()
                     {
                         Id_Categoria = item.Id_Categoria,
                         Descrizione_Categoria = item.Descrizione_Categoria,
@@ -98,12 +101,13 @@ namespace SelnoNia
                     });
                     i += 1;
                 }
+                _items = righe;
             }
             catch (Exception e)
             {
                 string _errore = e.Message;
 
-                DisplayAlert("Errore", _errore, "Ok");
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", _errore, "Ok"));
             }
         }
 

@@ -76,6 +76,9 @@ namespace SelnoNia
                 // The response body is expected to be a JSON array of categories. A parse failure
                 // lands in the catch below and shows the exception message.
                 items = JsonConvert.DeserializeObject<List<Item_CategorieMF>>(contentPost);
+                // Each load fills a list of its own and shows it whole, so a second size allocation
+                // never adds the rows again.
+                var righe = new List<Item_CategorieMF>();
                 int a = 0;
                 foreach (var item in items)
                 {
@@ -90,7 +93,7 @@ namespace SelnoNia
                     // The list is filled with copies that prefix the icon name with App.Upload, so
                     // the bound image source is the full upload path. Rows alternate by position:
                     // index 0 is "#eeeeee", index 1 is "#ffffff", index 2 is "#eeeeee", and so on.
-                    this._items.Add(new Item_CategorieMF()
+                    righe.Add(new Item_CategorieMF()
                     {
                         Id_Categoria = item.Id_Categoria,
                         Descrizione_Categoria = item.Descrizione_Categoria,
@@ -99,11 +102,12 @@ namespace SelnoNia
                     });
                     a++;
                 }
+                this._items = righe;
             }
             catch (Exception er)
             {
                 string response = er.Message;
-                DisplayAlert("Errore", response, "Ok");
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", response, "Ok"));
             }
         }
 

@@ -65,7 +65,9 @@ namespace SelnoNia
             try
             {
                 items = JsonConvert.DeserializeObject<List<Item_CategorieMF>>(strRead);
-                _items.Clear();
+                // Each load fills a list of its own and shows it whole, so two loads at once never
+                // add to the same list.
+                var righe = new List<Item_CategorieMF>();
                 int j = 0;
                 foreach (Item_CategorieMF item in items)
                 {
@@ -78,7 +80,7 @@ namespace SelnoNia
 
                     // Copies each row with the icon prefixed by App.Upload so the server's
                     // relative file name becomes a loadable image source.
-                    _items.Add(new Item_CategorieMF
+                    righe.Add(new Item_CategorieMF
                     {
                         Id_Categoria = item.Id_Categoria,
                         Descrizione_Categoria = item.Descrizione_Categoria,
@@ -88,13 +90,14 @@ namespace SelnoNia
 
                     j++;
                 }
+                _items = righe;
             }
             catch (Exception ex)
             {
                 // A network failure, an empty response or malformed JSON lands here and leaves
-                // _items empty, giving an empty list.
+                // _items as it was, empty before the first load.
                 string msg = ex.Message;
-                DisplayAlert("Errore", msg, "Ok");
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", msg, "Ok"));
             }
 
         }
@@ -105,7 +108,7 @@ namespace SelnoNia
         }
         /// <summary>
         /// Runs on every size change, including rotation, so the server call, list rebuild and
-        /// modal pop repeat each time; _items is cleared first so rows are not duplicated.
+        /// modal pop repeat each time; each load builds a new list so rows are not duplicated.
         /// </summary>
         protected async override void OnSizeAllocated(double width, double height)
         {

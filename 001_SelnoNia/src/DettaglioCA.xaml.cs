@@ -78,15 +78,19 @@ namespace SelnoNia
             Impostazioni ImpostazioneServer = new Impostazioni();
             ImpostazioneServer.Load();
             // An empty code means no server cart exists yet. The new code is saved before
-            // inserting, so later additions reuse the same cart.
+            // inserting, so later additions reuse the same cart; if none could be created, nothing
+            // is added. The badge grows only when the server has stored the wine.
             if (ImpostazioneServer.CodiceCarrello == "")
             {
                 //Crea Carrello
                 ImpostazioneServer.CodiceCarrello = CreateCarrello();
+                if (ImpostazioneServer.CodiceCarrello == "")
+                    return;
                 ImpostazioneServer.Save();
 
                 //inserisci nel carrello
-                InsertCarrello(ImpostazioneServer.CodiceCarrello);
+                if (!InsertCarrello(ImpostazioneServer.CodiceCarrello))
+                    return;
 
                 // The badge counts units, not lines, so adding quantity 3 raises it by 3.
                 ImpostazioneServer.Carrello_Items+=Int32.Parse(Quantita.Text);
@@ -97,7 +101,8 @@ namespace SelnoNia
             else
             {
                 //inserisci nel carrello
-                InsertCarrello(ImpostazioneServer.CodiceCarrello);
+                if (!InsertCarrello(ImpostazioneServer.CodiceCarrello))
+                    return;
 
                 ImpostazioneServer.Carrello_Items += Int32.Parse(Quantita.Text);
                 ImpostazioneServer.Save();
@@ -140,7 +145,7 @@ namespace SelnoNia
             }
         }
 
-        private void InsertCarrello(string CodiceCarrello)
+        private bool InsertCarrello(string CodiceCarrello)
         {
             var webRequestObj = DependencyService.Get<ICustomWebRequest>();
             webRequestObj.Create(App.SitoWeb + "insert_carrello.php", "application/x-www-form-urlencoded", "POST", -1);
@@ -158,16 +163,18 @@ namespace SelnoNia
 
             try
             {
-                // Parsing only checks that the reply is valid JSON. The result is not otherwise
-                // used.
+                // Parsing only checks that the reply is valid JSON; any other reply means nothing
+                // was stored, and the caller is told so.
                 CarrelloResponse Risposta = JsonConvert.DeserializeObject<CarrelloResponse>(strResponse);
 
                 DisplayAlert("Avviso", App.selectedItemCA.Titolo + " è stato aggiunto al carrello!", "Ok");
+                return true;
             }
             catch (Exception Ecc)
             {
                 string Errore = Ecc.Message;
                 DisplayAlert("Errore", Errore, "Ok");
+                return false;
             }
         }
         private void ToolbarItem_Clicked(object sender, EventArgs e)

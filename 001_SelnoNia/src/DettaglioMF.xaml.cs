@@ -88,15 +88,18 @@ namespace SelnoNia
             impostazioni.Load();
 
             // An empty code means no cart exists on the server yet. CreateCarrello also returns ""
-            // on failure, so the next click tries to create one again.
+            // on failure; then nothing is added, and the next click tries to create one again.
             if (impostazioni.CodiceCarrello == "")
             {
                 //Creiamo il carrello (almeno l'identificativo)
                 impostazioni.CodiceCarrello = CreateCarrello();
+                if (impostazioni.CodiceCarrello == "")
+                    return;
                 impostazioni.Save();
 
-                // This runs even when CreateCarrello failed and the code is still "".
-                InsertCarrello(impostazioni.CodiceCarrello);
+                // The count grows only when the server has stored the dish.
+                if (!InsertCarrello(impostazioni.CodiceCarrello))
+                    return;
 
                 //aggiorniamo l'icona del carrello nella toolbar 
                 impostazioni.Carrello_Items += int.Parse(Porzioni.Text);
@@ -106,7 +109,8 @@ namespace SelnoNia
             }
             else
             {
-                InsertCarrello(impostazioni.CodiceCarrello);
+                if (!InsertCarrello(impostazioni.CodiceCarrello))
+                    return;
 
                 //aggiorniamo l'icona del carrello nella toolbar 
                 impostazioni.Carrello_Items += int.Parse(Porzioni.Text);
@@ -146,14 +150,15 @@ namespace SelnoNia
             }
         }
 
-        void InsertCarrello(string CodiceCarrello)
+        bool InsertCarrello(string CodiceCarrello)
         {
             ICustomWebRequest webRequest = DependencyService.Get<ICustomWebRequest>();
             webRequest.Create(App.SitoWeb + "insert_carrello.php", "application/x-www-form-urlencoded", "POST", -1);
             // Quantita, Peso and Costo are read back from the labels, so the text on screen is
-            // what gets sent. Decimal commas become dots, so "12,50" is sent as "12.50". Values
-            // are joined without URL encoding, and the Id_Prodotto value is preceded by a space.
-            string url = "Codice_Carrello=" + CodiceCarrello + "&Tipo_Prodotto=1&Id_Prodotto= " + App.selectedItemMF.Id_MenuFisso + "&Prodotto=" + App.selectedItemMF.Titolo_MenuFisso + "&Quantita=" + Porzioni.Text + "&Peso=" + Peso.Text.Replace(",", ".") + "&Costo=" + Costo.Text.Replace(" €", "").Replace(",", ".");
+            // what gets sent. Decimal commas become dots, so "12,50" is sent as "12.50". The title
+            // is URL-escaped because it is free text inside a form body, and the Id_Prodotto value
+            // is preceded by a space.
+            string url = "Codice_Carrello=" + CodiceCarrello + "&Tipo_Prodotto=1&Id_Prodotto= " + App.selectedItemMF.Id_MenuFisso + "&Prodotto=" + Uri.EscapeDataString(App.selectedItemMF.Titolo_MenuFisso ?? "") + "&Quantita=" + Porzioni.Text + "&Peso=" + Peso.Text.Replace(",", ".") + "&Costo=" + Costo.Text.Replace(" €", "").Replace(",", ".");
             byte[] byteArray = Encoding.UTF8.GetBytes(url);
             webRequest.WriteToStream(byteArray, 0, byteArray.Length);
             string response;
@@ -163,11 +168,13 @@ namespace SelnoNia
             {
                 var carrelloResponse = JsonConvert.DeserializeObject<CarrelloResponse>(response);
                 DisplayAlert("Avviso", App.selectedItemMF.Titolo_MenuFisso + " è stato aggiunto al carrello!", "Ok");
+                return true;
             }
             catch (Exception ex)
             {
                 var error = ex.Message;
                 DisplayAlert("Errore", error, "Ok");
+                return false;
             }
         }
 

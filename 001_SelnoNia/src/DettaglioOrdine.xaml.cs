@@ -15,8 +15,9 @@ namespace SelnoNia
             foreach (ItemDettaglio dettaglio in App.selectedOrdine.Dettaglio)
             {
                 // Each item's Immagine is prefixed with App.Upload in place, so the template's
-                // Image binding gets the combined path.
-                dettaglio.Immagine = App.Upload + dettaglio.Immagine;
+                // Image binding gets the combined path; the same order opened again keeps one prefix.
+                if (!(dettaglio.Immagine ?? "").StartsWith(App.Upload))
+                    dettaglio.Immagine = App.Upload + dettaglio.Immagine;
             }
             // Setting ItemsSource here replaces the XAML binding to Items.
             listView.ItemsSource = App.selectedOrdine.Dettaglio;

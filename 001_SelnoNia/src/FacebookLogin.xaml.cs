@@ -104,17 +104,25 @@ namespace SelnoNia
                         p_access_token = p_item[1];
                         string tmp_access_tooken = p_access_token;
 
-                        using (var client = new HttpClient())
+                        // A failed profile request is shown instead of leaving this handler.
+                        try
                         {
-                            client.BaseAddress = new System.Uri("https://graph.facebook.com");
-                            HttpResponseMessage response = client.GetAsync("me?fields=first_name,last_name,name,email&access_token=" + tmp_access_tooken).Result;
-                            response.EnsureSuccessStatusCode();
-                            string responseBody = response.Content.ReadAsStringAsync().Result;
-                            string email = JsonConvert.DeserializeObject<FB_UserData>(responseBody).email;
+                            using (var client = new HttpClient())
+                            {
+                                client.BaseAddress = new System.Uri("https://graph.facebook.com");
+                                HttpResponseMessage response = client.GetAsync("me?fields=first_name,last_name,name,email&access_token=" + tmp_access_tooken).Result;
+                                response.EnsureSuccessStatusCode();
+                                string responseBody = response.Content.ReadAsStringAsync().Result;
+                                string email = JsonConvert.DeserializeObject<FB_UserData>(responseBody).email;
 
-                            FB_Login.Source = String.Format("https://facebook.com/logout.php?access_token={0}", tmp_access_tooken);
+                                FB_Login.Source = String.Format("https://facebook.com/logout.php?access_token={0}", tmp_access_tooken);
 
-                            Navigation.PopModalAsync();
+                                Navigation.PopModalAsync();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            DisplayAlert("Errore", ex.Message, "Ok");
                         }
                         break;
                     case "expires_in":

@@ -241,9 +241,8 @@ namespace SelnoNia
 			catch (Exception ex)
 			{
 				string mes = ex.Message;
-				// This runs inside Task.Run, so the alert is raised from a background thread and
-				// its task is not awaited.
-				DisplayAlert("Errore", mes, "Ok");
+				// This runs inside Task.Run, so the alert is marshalled back to the UI thread.
+				Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", mes, "Ok"));
 			}
 		}
 		void Handle_Activated(object sender, System.EventArgs e)

@@ -106,7 +106,9 @@ namespace SelnoNia
             if (!answer)
             {
                 var NuovoTel = await InputBox(this.Navigation, "Conferma Telefono", "Il tuo telefono è: ");
-                UpdTelefono(Id_Utente, NuovoTel);
+                // Cancel gives null and keeps the stored phone.
+                if (NuovoTel != null)
+                    UpdTelefono(Id_Utente, NuovoTel);
             }
 
             Impostazioni Imp = new Impostazioni();

@@ -117,7 +117,7 @@ namespace SelnoNia
             }
             catch (Exception ex)
             {
-                DisplayAlert("Errore", ex.Message, "Ok");
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", ex.Message, "Ok"));
             }
         }
         protected override async void OnAppearing()
@@ -171,6 +171,8 @@ namespace SelnoNia
             }
             catch (Exception ex)
             {
+                Loading.IsVisible = false;
+                Loading.IsRunning = false;
                 await DisplayAlert("Errore", ex.Message, "Ok");
             }
 

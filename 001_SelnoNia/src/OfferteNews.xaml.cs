@@ -54,6 +54,9 @@ namespace SelnoNia
             try
             {
                 items = JsonConvert.DeserializeObject<List<ItemON>>(response);
+                // Each load fills a list of its own and shows it whole, so a second size allocation
+                // never adds the offers again, and two loads at once never share one list.
+                var righe = new List<Item_ON>();
                 int i = 0;
                 foreach (ItemON IT in items)
                 {
@@ -69,7 +72,7 @@ namespace SelnoNia
                     }
                     // The bound item carries the date as dd/MM/yyyy text and prefixes App.Upload
                     // to the image and attachment paths.
-                    _items.Add(
+                    righe.Add(
                         new
                         Item_ON
                         {
@@ -83,11 +86,12 @@ namespace SelnoNia
                     );
                     i++;
                 }
+                _items = righe;
             }
             catch (Exception ex)
             {
                 var error = ex.Message;
-                DisplayAlert("Errore", error, "Ok");
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", error, "Ok"));
             }
         }
         protected async override void OnAppearing()

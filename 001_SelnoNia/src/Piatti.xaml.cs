@@ -101,7 +101,7 @@ namespace SelnoNia
             catch (Exception ex)
             {
                 string errorMsg = ex.Message;
-                DisplayAlert("Errore", errorMsg, "Ok");
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", errorMsg, "Ok"));
             }
         }
 

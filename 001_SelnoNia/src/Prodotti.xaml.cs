@@ -89,8 +89,9 @@ namespace SelnoNia
             catch (Exception e)
             {
                 string error = e.Message;
-                // Shows the parse error text to the user instead of failing silently.
-                DisplayAlert("Errore", error, "Ok");
+                // Shows the parse error text to the user instead of failing silently, on the UI
+                // thread.
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", error, "Ok"));
             }
 
         }

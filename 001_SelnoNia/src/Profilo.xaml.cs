@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using SelnoNia.Helpers;
 using SelnoNia.Models;
 using System.Text;
+using System.Threading.Tasks;
 using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace SelnoNia
@@ -33,20 +34,28 @@ namespace SelnoNia
             getProfilo();
         }
 
-        void getProfilo()
+        async void getProfilo()
         {
-            ICustomWebRequest webRequest = DependencyService.Get<ICustomWebRequest>();
+            // The request runs off the UI thread, so the page opens at once; the fields are filled
+            // back on the UI thread, and the update waits until they are.
+            Aggiorna.IsEnabled = false;
+            string response = "";
+            await Task.Run(() =>
+            {
+                ICustomWebRequest webRequest = DependencyService.Get<ICustomWebRequest>();
 
-            webRequest.Create(App.SitoWeb + "get_utente.php", "application/x-www-form-urlencoded");
-            Impostazioni p = new Impostazioni();
+                webRequest.Create(App.SitoWeb + "get_utente.php", "application/x-www-form-urlencoded");
+                Impostazioni p = new Impostazioni();
 
-            p.Load();
+                p.Load();
 
-            string request_headers = "Id_Utente=" + p.Id_Utente.ToString();
+                string request_headers = "Id_Utente=" + p.Id_Utente.ToString();
 
-            byte[] bytes_post_data = System.Text.Encoding.UTF8.GetBytes(request_headers);
-            webRequest.WriteToStream(bytes_post_data, 0, bytes_post_data.Length);
-            webRequest.GetResponse(out string response);
+                byte[] bytes_post_data = System.Text.Encoding.UTF8.GetBytes(request_headers);
+                webRequest.WriteToStream(bytes_post_data, 0, bytes_post_data.Length);
+                webRequest.GetResponse(out response);
+            });
+            Aggiorna.IsEnabled = true;
 
             try
             {
@@ -83,7 +92,12 @@ namespace SelnoNia
 
             byte[] bytes_post_data = System.Text.Encoding.UTF8.GetBytes(request_headers);
             webRequest.WriteToStream(bytes_post_data, 0, bytes_post_data.Length);
-            webRequest.GetResponse(out string response);
+            // A failed update leaves the page open and says why.
+            if (!webRequest.GetResponse(out string response))
+            {
+                DisplayAlert("Errore", response, "Ok");
+                return;
+            }
 
             try
             {

@@ -131,9 +131,9 @@ namespace SelnoNia
             catch (Exception ex)
             {
                 // If parsing fails, items keeps its earlier contents: the last loaded list, or
-                // empty on first load.
+                // empty on first load. This runs inside Task.Run, so the alert goes to the UI thread.
                 string bw = ex.Message;
-                DisplayAlert("Errore", bw, "Ok");
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", bw, "Ok"));
             }
         }
 

@@ -115,7 +115,7 @@ namespace SelnoNia
             {
                 string temp =
                     ex.Message;
-                DisplayAlert("Errore", temp, "Ok");
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", temp, "Ok"));
 
             }
         }

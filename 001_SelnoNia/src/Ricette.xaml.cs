@@ -79,7 +79,7 @@ namespace SelnoNia
                 {
                     string v = ex.Message;
 
-                    DisplayAlert("Errore", v, "Ok");
+                    Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", v, "Ok"));
                 }
         }
         protected override async void OnAppearing()

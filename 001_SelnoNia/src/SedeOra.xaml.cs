@@ -83,7 +83,7 @@ namespace SelnoNia
             Sede.SelectedIndex = 0;
         }
 
-        private void UpdateCarrello()
+        private bool UpdateCarrello()
         {
             // https://forums.xamarin.com/discussion/119180/possible-to-handle-https-using-customwebrequest-interface
             var restApi = DependencyService.Get<Helpers.ICustomWebRequest>();
@@ -94,10 +94,10 @@ namespace SelnoNia
             var sendString = $"Codice_Carrello={imp.CodiceCarrello}&Sede={sedi[Sede.SelectedIndex].Id_Struttura}&DataRitiro_Carrello={DataP.Date.ToString("yyyy-MM-dd")}&Ritiro={Ora.Time.ToString()}";
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(sendString);
             restApi.WriteToStream(bytes, 0, bytes.Length);
-            restApi.GetResponse(out string s);
+            return restApi.GetResponse(out string s);
         }
 
-        private void UpdateCarrelloPagato()
+        private bool UpdateCarrelloPagato()
         {
             // https://forums.xamarin.com/discussion/119180/possible-to-handle-https-using-customwebrequest-interface
             var restApi = DependencyService.Get<Helpers.ICustomWebRequest>();
@@ -108,7 +108,9 @@ namespace SelnoNia
             var sendString = $"Codice_Carrello={imp.CodiceCarrello}";
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(sendString);
             restApi.WriteToStream(bytes, 0, bytes.Length);
-            restApi.GetResponse(out string s);
+            // The device forgets the cart only once the server has taken the order.
+            if (!restApi.GetResponse(out string s))
+                return false;
             try
             {
                 Models.Impostazioni imp2 = new Models.Impostazioni();
@@ -123,6 +125,7 @@ namespace SelnoNia
                 var errore = e.Message;
                 DisplayAlert("Errore", errore, "Ok");
             }
+            return true;
         }
 
         private void GetTotaleCarrello()
@@ -221,8 +224,11 @@ namespace SelnoNia
                 return;
             }
 
-            UpdateCarrello();
-            UpdateCarrelloPagato();
+            if (!UpdateCarrello() || !UpdateCarrelloPagato())
+            {
+                await DisplayAlert("Errore", "L'ordine non è stato registrato, riprova!", "Ok");
+                return;
+            }
 
             await DisplayAlert("Avviso", "Ordine effettuato!", "Ok");
 

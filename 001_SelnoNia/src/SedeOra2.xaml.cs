@@ -32,7 +32,7 @@ namespace SelnoNia
             GetCliente();
 
         }
-        private void UpdateCarrello()
+        private bool UpdateCarrello()
         {
             ICustomWebRequest myReq = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.GlobalInstance);
 
@@ -48,9 +48,9 @@ namespace SelnoNia
             byte[] ByteArray = Encoding.UTF8.GetBytes(Request_Body);
             myReq.WriteToStream(ByteArray, 0, ByteArray.Length);
             string ResponseContent;
-            myReq.GetResponse(out ResponseContent);
+            return myReq.GetResponse(out ResponseContent);
         }
-        private void UpdateCarrelloPagato()
+        private bool UpdateCarrelloPagato()
         {
             ICustomWebRequest myReq = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.GlobalInstance);
 
@@ -66,7 +66,9 @@ namespace SelnoNia
             byte[] ByteArray = Encoding.UTF8.GetBytes(Request_Body);
             myReq.WriteToStream(ByteArray, 0, ByteArray.Length);
             string ResponseContent;
-            myReq.GetResponse(out ResponseContent);
+            // The device forgets the cart only once the server has taken the order.
+            if (!myReq.GetResponse(out ResponseContent))
+                return false;
 
             try
             {
@@ -82,7 +84,7 @@ namespace SelnoNia
                 string msg = ex.Message;
                 DisplayAlert("Errore", msg, "Ok");
             }
-
+            return true;
         }
         double Totale_Carrello;
         private void GetTotaleCarrello()
@@ -181,9 +183,11 @@ namespace SelnoNia
                 await DisplayAlert("Avvisi", "Il carrello è vuoto!", "Ok");
                 return;
             }
-            UpdateCarrello();
-
-            UpdateCarrelloPagato();
+            if (!UpdateCarrello() || !UpdateCarrelloPagato())
+            {
+                await DisplayAlert("Errore", "L'ordine non è stato registrato, riprova!", "Ok");
+                return;
+            }
             await DisplayAlert("Avviso", "Ordine Effettuato!", "Ok");
             await Navigation.PopToRootAsync();
         }

@@ -97,9 +97,9 @@ namespace SelnoNia
             }
             catch (Exception ex)
             {
-                // Called from the worker thread inside Task.Run; the alert is not marshalled to
-                // the UI thread here.
-                this.DisplayAlert("Errore", ex.Message, "Ok");
+                // Called from the worker thread inside Task.Run, so the alert is marshalled to the
+                // UI thread.
+                Device.BeginInvokeOnMainThread(() => this.DisplayAlert("Errore", ex.Message, "Ok"));
             }
         }
         /// <summary>

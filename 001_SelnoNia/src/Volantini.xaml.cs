@@ -36,9 +36,9 @@ namespace SelnoNia
                 return;
 
             ItemV item = (ItemV)listView.SelectedItem;
-            // After loading, every attachment is prefixed with App.Upload, so it is never empty
-            // here; an empty server value still yields just the upload base path.
-            if(item.Allegato_Volantino != "")
+            // After loading, every attachment is prefixed with App.Upload, so an empty server value
+            // is the upload base path alone, and then there is nothing to open.
+            if(item.Allegato_Volantino != App.Upload)
             {
                 Device.OpenUri(new Uri(item.Allegato_Volantino));
             }
@@ -83,7 +83,7 @@ namespace SelnoNia
             catch (Exception ex)
             {
                 string r = ex.Message;
-                DisplayAlert("Errore", r, "Ok");
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", r, "Ok"));
             }
         }
         protected override async void OnAppearing()

@@ -160,10 +160,11 @@ namespace SelnoNia.Droid
             try
             {
                 // With bAppend false an existing file is overwritten; a missing file is created
-                // either way.
-                StreamWriter sw = new StreamWriter(filePath, bAppend);
-                sw.Write(fileData);
-                sw.Close();
+                // either way. The writer is closed even when writing fails.
+                using (StreamWriter sw = new StreamWriter(filePath, bAppend))
+                {
+                    sw.Write(fileData);
+                }
                 return true;
             }
             catch

@@ -35,7 +35,16 @@ namespace Xamarin.Forms.Platform.Android
             this.looper = looper;
             looper.IdleHandler = OnIdle;
             looper.AfterWork = () => { dirty = true; UpdatePages(); };
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => looper.Post(() => alerts.Add(args)));
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => Alert(args));
+        }
+
+        /// <summary>As on the phone, a dialog is built on the UI thread only: asked for from another
+        /// thread, it throws there.</summary>
+        void Alert(AlertArguments args)
+        {
+            if (!looper.IsCurrentThread)
+                throw new InvalidOperationException("An alert can only be shown from the UI thread: this thread has no looper.");
+            looper.Post(() => alerts.Add(args));
         }
 
         internal void Load(Application application)

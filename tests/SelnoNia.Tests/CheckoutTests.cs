@@ -43,14 +43,16 @@ namespace SelnoNia.Tests
             Assert.Contains("Per la consegna a domicilio l'ordine deve essere di almeno 25€", run.After(minimum));
             Assert.Equal("3479998888", ShopServer.Post("get_telefono.php", "Id_Utente=" + delivery.Id));
 
+            // The phone is said to be wrong, then the box is cancelled: the phone stays.
             var pickup = ShopServer.NewUser();
             s = new Script();
             s.ChooseStore(2);
             s.AddDish(5, 6, 1);
             s.Checkout(1);
             s.LogIn(pickup.Email, pickup.Password);
-            int sede = s.Do("Si");
+            int sede = s.Do("No", "3");
             Assert.StartsWith("== SedeOra ==", s.Run().After(sede));
+            Assert.Equal(pickup.Phone, ShopServer.Post("get_telefono.php", "Id_Utente=" + pickup.Id));
         }
 
         [Fact]
@@ -106,7 +108,7 @@ namespace SelnoNia.Tests
             s.Do("back", "back", "back");
             s.AddDish(5, 6, 2);
             s.Checkout(2);
-            int enough = s.Do("3", "Si");
+            int enough = s.Do("2 " + user.Password, "3", "Si");
             int noCap = s.Do("3");
             int unserved = s.Do("OK", "2 99999", "3");
             int delivery = s.Do("Ok", "2 80121", "3");
@@ -163,6 +165,7 @@ namespace SelnoNia.Tests
             Assert.StartsWith("== Home ==", run.After(back));
 
             Assert.Contains("\"CodiceCarrello\":\"\",\"Carrello_Items\":0", Phone.Settings(home));
+            Assert.DoesNotContain(user.Password, Phone.Settings(home));
             string orders = ShopServer.Post("list_ordini_cliente.php", "Id_Cliente=" + user.Id);
             Assert.Contains("\"Data_Ritiro\":\"" + Day(weekday) + "\",\"Ora_Ritiro\":\"17:30:00\"", orders);
             Assert.Contains("\"TipoRC\":1", orders);

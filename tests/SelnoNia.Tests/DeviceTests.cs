@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using SelnoNia.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -12,11 +15,33 @@ namespace SelnoNia.Tests
 {
     /// <summary>
     /// What no screen opens, made on the stand-in platform in this process: the pages a caller may
-    /// create, the remote image control, and the saved settings. One class, so they run one at a time.
+    /// create, the remote image control, the saved settings, and the pages meeting a server that is
+    /// gone or a layout done twice, which the shop's server and the screen never do on their own.
+    /// One class, so they run one at a time.
     /// </summary>
     public class DeviceTests
     {
+        const string NoServer = "http://127.0.0.1:1/app/";
+
         static string Settings => Phone.Settings(StandInPlatform.Home);
+
+        /// <summary>Runs the work with the app pointed at that server, then back at the shop's.</summary>
+        static void With(string server, Action work)
+        {
+            string shop = App.SitoWeb;
+            App.SitoWeb = server;
+            try
+            {
+                work();
+            }
+            finally
+            {
+                App.SitoWeb = shop;
+            }
+        }
+
+        static void Click(Page page, string button) =>
+            StandInPlatform.OnUiThread(() => ((IButtonController)page.FindByName<Button>(button)).SendClicked());
 
         static List<string> Alerts(Page page)
         {
@@ -123,12 +148,117 @@ namespace SelnoNia.Tests
         {
             StandInPlatform.OnUiThread(() => new Impostazioni { UserName = "anna@example.com", Password = "segreta", Id_Utente = 7, CodiceCarrello = "ABC", Carrello_Items = 3, Id_Struttura = 2 }.Save());
             var loaded = StandInPlatform.OnUiThread(() => { var i = new Impostazioni(); i.Load(); return i; });
-            Assert.Equal(("anna@example.com", "segreta", 7, "ABC", 3, 2), (loaded.UserName, loaded.Password, loaded.Id_Utente, loaded.CodiceCarrello, loaded.Carrello_Items, loaded.Id_Struttura));
+            Assert.Equal(("anna@example.com", "", 7, "ABC", 3, 2), (loaded.UserName, loaded.Password, loaded.Id_Utente, loaded.CodiceCarrello, loaded.Carrello_Items, loaded.Id_Struttura));
+            Assert.DoesNotContain("segreta", Settings);
 
             StandInPlatform.OnUiThread(() => loaded.Reset2Default());
             var reset = StandInPlatform.OnUiThread(() => { var i = new Impostazioni(); i.Load(); return i; });
             Assert.Equal(("", "", 0, "", 0, 0), (reset.UserName, reset.Password, reset.Id_Utente, reset.CodiceCarrello, reset.Carrello_Items, reset.Id_Struttura));
             Assert.Equal(("", "", 0, "", 0, 0), (loaded.UserName, loaded.Password, loaded.Id_Utente, loaded.CodiceCarrello, loaded.Carrello_Items, loaded.Id_Struttura));
+        }
+
+        [Fact]
+        public void PagesThatCannotReachTheServerSaySoFromTheUiThreadAndStopLoading()
+        {
+            App.selectedItemCategoriaMF = new Item_CategorieMF { Id_Categoria = 2, Descrizione_Categoria = "Primi Piatti" };
+            App.selectedItemCategoriaCA = new Item_CategorieCA { Id_Categoria = 1 };
+            With(NoServer, () =>
+            {
+                foreach (var make in new Func<ContentPage>[] { () => new MenuFisso(), () => new Piatti(), () => new StatoCA(), () => new RegioneCA(),
+                    () => new CategorieCA(), () => new CategorieMF(), () => new CategorieMFNew(), () => new Carrello() })
+                {
+                    var page = StandInPlatform.OnUiThread(make);
+                    var alerts = Alerts(page);
+                    var loading = StandInPlatform.OnUiThread(() => page.FindByName<ActivityIndicator>("Loading"));
+                    StandInPlatform.OnUiThread(() => { page.Layout(new Rectangle(0, 0, 360, 640)); page.SendAppearing(); });
+                    StandInPlatform.WaitFor(() => alerts.Count > 0 && loading?.IsRunning != true);
+                    Assert.Contains("Unexpected character", Assert.Single(alerts));
+                }
+            });
+        }
+
+        [Fact]
+        public void ListsLaidOutAgainShowEachRowOnce()
+        {
+            StandInPlatform.OnUiThread(() => new Impostazioni { Id_Struttura = 1 }.Save());
+            foreach (var (make, rows) in new (Func<ContentPage>, int)[] { (() => new CategorieCA(), 3), (() => new CategorieMF(), 4), (() => new OfferteNews(), 2) })
+            {
+                var page = StandInPlatform.OnUiThread(make);
+                var loading = StandInPlatform.OnUiThread(() => page.FindByName<ActivityIndicator>("Loading"));
+                foreach (var size in new[] { new Rectangle(0, 0, 360, 640), new Rectangle(0, 0, 640, 360) })
+                {
+                    StandInPlatform.OnUiThread(() => { page.IsPlatformEnabled = true; page.Layout(size); });
+                    StandInPlatform.WaitFor(() => !loading.IsRunning);
+                }
+                Assert.Equal(rows, StandInPlatform.OnUiThread(() => page.FindByName<ListView>("listView").ItemsSource.Cast<object>().Count()));
+            }
+        }
+
+        [Fact]
+        public void DishesAndWinesCountInTheCartOnlyOnceTheServerHasThem()
+        {
+            App.selectedItemMF = new ItemMF { Id_MenuFisso = "401", Titolo_MenuFisso = "Patate & cipolle", CostoPorzione_MenuFisso = 3.5, PesoPorzione_MenuFisso = 0.25, Descrizione_UnitaMisura = "Kg" };
+            App.selectedItemCA = new ItemCA { Id_Cantina = 1, Titolo = "Falanghina del Sannio", Costo = 12 };
+            List<string> Add(Func<ContentPage> make)
+            {
+                var page = StandInPlatform.OnUiThread(make);
+                var alerts = Alerts(page);
+                Click(page, "Carrello");
+                return alerts;
+            }
+            foreach (var make in new Func<ContentPage>[] { () => new DettaglioMF(), () => new DettaglioCA() })
+            {
+                // No cart could be made, then a cart the server no longer has: nothing was added.
+                StandInPlatform.OnUiThread(() => new Impostazioni { Id_Struttura = 1 }.Save());
+                With(NoServer, () => Assert.Single(Add(make)));
+                Assert.Contains("\"CodiceCarrello\":\"\",\"Carrello_Items\":0", Settings);
+                StandInPlatform.OnUiThread(() => new Impostazioni { Id_Struttura = 1, CodiceCarrello = "SCADUTO" }.Save());
+                Assert.StartsWith("Unexpected character", Assert.Single(Add(make)));
+                Assert.Contains("\"Carrello_Items\":0", Settings);
+            }
+
+            // A name with an ampersand reaches the server whole.
+            StandInPlatform.OnUiThread(() => new Impostazioni { Id_Struttura = 1 }.Save());
+            Assert.Equal("Patate & cipolle è stato aggiunto al carrello!", Assert.Single(Add(() => new DettaglioMF())));
+            Assert.Contains("\"Carrello_Items\":1", Settings);
+            Assert.Contains("\"Prodotto\":\"Patate & cipolle\",\"Quantita\":\"1\"", ShopServer.Post("list_carrello.php", "Codice_Carrello=" + ShopServer.CartCode(Settings)));
+        }
+
+        [Fact]
+        public void OrderOpenedAgainKeepsItsImageAddress()
+        {
+            App.selectedOrdine = new ItemOrdine { Testata = new ItemTestata { Totale = "6.50 €" }, Dettaglio = new List<ItemDettaglio> { new ItemDettaglio { Immagine = "menufisso/alici.jpg" } } };
+            StandInPlatform.OnUiThread(() => new DettaglioOrdine());
+            StandInPlatform.OnUiThread(() => new DettaglioOrdine());
+            Assert.Equal(App.Upload + "menufisso/alici.jpg", App.selectedOrdine.Dettaglio[0].Immagine);
+        }
+
+        [Fact]
+        public void ProfileOpensWithoutWaitingOnTheServerAndStaysOpenWhenTheUpdateFails()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                With("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/app/", () =>
+                    Assert.True(Task.Run(() => StandInPlatform.OnUiThread(() => new Profilo())).Wait(TimeSpan.FromSeconds(10)), "the profile page waited on the server"));
+            }
+            finally
+            {
+                silent.Stop();
+            }
+
+            StandInPlatform.OnUiThread(() => new Impostazioni { Id_Utente = 2 }.Save());
+            var profile = StandInPlatform.OnUiThread(() => new Profilo());
+            var nav = StandInPlatform.OnUiThread(() => new NavigationPage(new ContentPage()));
+            StandInPlatform.OnUiThread(() => nav.PushAsync(profile));
+            StandInPlatform.WaitFor(() => profile.FindByName<Button>("Aggiorna").IsEnabled);
+            Assert.Equal("Giulia", StandInPlatform.OnUiThread(() => profile.FindByName<Entry>("Nome").Text));
+            var alerts = Alerts(profile);
+            StandInPlatform.OnUiThread(() => profile.FindByName<Entry>("Password1").Text = profile.FindByName<Entry>("Password").Text);
+            With(NoServer, () => Click(profile, "Aggiorna"));
+            Assert.Contains("Connection refused", Assert.Single(alerts));
+            Assert.Same(profile, StandInPlatform.OnUiThread(() => nav.CurrentPage));
         }
     }
 }

@@ -7,7 +7,8 @@ namespace SelnoNia.Tests
         [Fact]
         public void LauncherShowsHomeTilesAndSideMenu()
         {
-            var run = Phone.Run("http://127.0.0.1:1/", null, "menu", "22", "back", "1", "Ok");
+            var run = Phone.Run("http://127.0.0.1:1/", null, "menu", "22", "back", "1", "Ok",
+                "back", "4", "Ok", "back", "7", "Ok", "back", "9", "Ok", "back", "12", "Ok");
 
             Assert.StartsWith("== Home ==", run.Start);
             foreach (var tile in new[] { "image icon_puntivendita", "Punti", "Offerte & ", "Volantini", "Ricette &", "Prodotti", "Bramemex", "Prenota" })
@@ -19,9 +20,14 @@ namespace SelnoNia.Tests
             Assert.StartsWith(">> open https://www.facebook.com/ExampleStore/", run.After(1));
             Assert.StartsWith("== Home ==", run.After(2));
 
-            // No server: the tile's page says why it has nothing to show.
+            // No server: each tile's page says why it has nothing to show, from the UI thread.
             Assert.Contains("-- alert: Errore --", run.After(3));
             Assert.StartsWith("== PuntiVendita ==", run.After(4));
+            foreach (var (tile, page) in new[] { (6, "OfferteNews"), (9, "Volantini"), (12, "Ricette"), (15, "Prodotti") })
+            {
+                Assert.Contains("-- alert: Errore --", run.After(tile));
+                Assert.StartsWith("== " + page + " ==", run.After(tile + 1));
+            }
         }
     }
 }

@@ -24,6 +24,10 @@ namespace SelnoNia.Models
 
         private string _Password;
 
+        /// <summary>
+        /// Kept in memory only: the password is never written to the settings file.
+        /// </summary>
+        [JsonIgnore]
         public string Password
         {
             get { return this._Password; }
@@ -96,7 +100,7 @@ namespace SelnoNia.Models
             IFileHelper fishFileHelper = DependencyService.Get<IFileHelper>();
             filePath = fishFileHelper.getPath("settings.ini");
 
-            // Every public property is serialized, Password included, because nothing is excluded.
+            // Every public property is serialized except Password, which stays out of the file.
             string text = JsonConvert.SerializeObject(this);
 
             // The false argument overwrites the file instead of appending to it, so the file
