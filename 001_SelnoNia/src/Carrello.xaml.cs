@@ -34,7 +34,7 @@ namespace SelnoNia
 
         private void loadCarrello()
         {
-            ICustomWebRequest wr = DependencyService.Get<ICustomWebRequest>();
+            ICustomWebRequest wr = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
             wr.Create(App.SitoWeb + "list_carrello.php", "application/x-www-form-urlencoded", "POST", -1L);
             Impostazioni imp = new Impostazioni();
             imp.Load();

@@ -62,7 +62,7 @@ namespace SelnoNia
 
         private void loadCategorie()
         {
-            ICustomWebRequest CustomWebRequest = DependencyService.Get<ICustomWebRequest>();
+            ICustomWebRequest CustomWebRequest = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
             CustomWebRequest.Create(App.SitoWeb + "tipologia_cantina.php", "application/x-www-form-urlencoded");
             string risposta;
             // This blocks until the response arrives, which is why the caller runs the load inside

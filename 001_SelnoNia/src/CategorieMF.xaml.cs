@@ -67,7 +67,7 @@ namespace SelnoNia
 
         void loadCategorie()
         {
-            var httpWebRequest = DependencyService.Get<ICustomWebRequest>();
+            var httpWebRequest = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
             httpWebRequest.Create(App.SitoWeb + "tipologia_menufisso.php", "application/x-www-form-urlencoded", "POST", -1);
             httpWebRequest.GetResponse(out string contentPost);
 

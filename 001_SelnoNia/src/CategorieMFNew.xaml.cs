@@ -57,7 +57,7 @@ namespace SelnoNia
 
         void loadCategorie()
         {
-            var chiamata = DependencyService.Get<ICustomWebRequest>();
+            var chiamata = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
             chiamata.Create(App.SitoWeb + "tipologia_menufisso.php", "application/x-www-form-urlencoded", "POST", -1);
             chiamata.GetResponse(out String strRead);
 

@@ -202,7 +202,7 @@ namespace SelnoNia
 		void Controlla_Carrelli()
 		{
 
-			Helpers.ICustomWebRequest cwr = DependencyService.Get<Helpers.ICustomWebRequest>();
+			Helpers.ICustomWebRequest cwr = DependencyService.Get<Helpers.ICustomWebRequest>(DependencyFetchTarget.NewInstance);
 			cwr.Create(App.SitoWeb + "controlla_carrelli.php", "application/x-www-form-urlencoded", "POST", -1);
 
 			string body;
@@ -211,7 +211,7 @@ namespace SelnoNia
 		void Controlla_Carrello()
 		{
 
-			Helpers.ICustomWebRequest cwr = DependencyService.Get<Helpers.ICustomWebRequest>();
+			Helpers.ICustomWebRequest cwr = DependencyService.Get<Helpers.ICustomWebRequest>(DependencyFetchTarget.NewInstance);
 			cwr.Create(App.SitoWeb + "controlla_carrello.php", "application/x-www-form-urlencoded", "POST", -1);
 			Models.Impostazioni Imp = new Models.Impostazioni();
 			Imp.Load();

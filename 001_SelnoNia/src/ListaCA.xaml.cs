@@ -70,7 +70,7 @@ namespace SelnoNia
 
 		void loadCA()
 		{
-			Helpers.ICustomWebRequest request = DependencyService.Get<Helpers.ICustomWebRequest>();
+			Helpers.ICustomWebRequest request = DependencyService.Get<Helpers.ICustomWebRequest>(DependencyFetchTarget.NewInstance);
 
 			request.Create(App.SitoWeb + "lista_cantina.php", "application/x-www-form-urlencoded", "POST", -1);
 

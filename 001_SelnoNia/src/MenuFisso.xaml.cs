@@ -75,7 +75,7 @@ namespace SelnoNia
 
         private void loadMF()
         {
-            ICustomWebRequest cwr = DependencyService.Get<ICustomWebRequest>();
+            ICustomWebRequest cwr = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
             cwr.Create(App.SitoWeb + "menufisso.php", "application/x-www-form-urlencoded", "POST");
 
             Impostazioni imp = new Impostazioni();

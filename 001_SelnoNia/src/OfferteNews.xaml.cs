@@ -40,7 +40,7 @@ namespace SelnoNia
 
         private void loadON()
 		{
-            ICustomWebRequest WebRequest = DependencyService.Get<ICustomWebRequest>();
+            ICustomWebRequest WebRequest = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
             WebRequest.Create(App.SitoWeb + "offerte.php", "application/x-www-form-urlencoded", "POST",-1);
             var imp = new Models.Impostazioni();
             imp.Load();

@@ -46,7 +46,7 @@ namespace SelnoNia
         }
         private void loadOrdini()
         {
-            var customRequest = DependencyService.Get<ICustomWebRequest>();
+            var customRequest = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
             customRequest.Create(App.SitoWeb + "list_ordini_cliente.php", "application/x-www-form-urlencoded", "POST", -1);
 
             Models.Impostazioni imp = new Models.Impostazioni();

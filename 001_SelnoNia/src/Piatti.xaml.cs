@@ -56,7 +56,7 @@ namespace SelnoNia
         void loadPiatto()
         {
            
-            ICustomWebRequest request = DependencyService.Get<ICustomWebRequest>();
+            ICustomWebRequest request = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
             request.Create(App.SitoWeb + "piatti.php", "application/x-www-form-urlencoded", "POST", -1);
 
             // The date is posted as yyyy-MM-dd in local time, so "today" follows the device clock.

@@ -47,7 +47,7 @@ namespace SelnoNia
         /// </summary>
         void loadP()
         {
-            ICustomWebRequest request = DependencyService.Get<ICustomWebRequest>();
+            ICustomWebRequest request = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
 
             // Set the target URL and method
             request.Create(App.SitoWeb + "prodotti.php", "application/x-www-form-urlencoded", "POST", -1);

@@ -42,7 +42,7 @@ namespace SelnoNia
             string response = "";
             await Task.Run(() =>
             {
-                ICustomWebRequest webRequest = DependencyService.Get<ICustomWebRequest>();
+                ICustomWebRequest webRequest = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
 
                 webRequest.Create(App.SitoWeb + "get_utente.php", "application/x-www-form-urlencoded");
                 Impostazioni p = new Impostazioni();

@@ -107,7 +107,7 @@ namespace SelnoNia
 
         void loadPV()
         {
-            Helpers.ICustomWebRequest wr = DependencyService.Get<Helpers.ICustomWebRequest>();
+            Helpers.ICustomWebRequest wr = DependencyService.Get<Helpers.ICustomWebRequest>(DependencyFetchTarget.NewInstance);
 
             wr.Create(App.SitoWeb + "strutture.php", "application/x-www-form-urlencoded", "POST", -1);
 

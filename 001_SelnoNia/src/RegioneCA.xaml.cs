@@ -74,7 +74,7 @@ namespace SelnoNia
             // Rebuilt on each call, so reappearing never duplicates rows.
             _items = new List<Item_RegioneCA>();
 
-            var request = DependencyService.Get<ICustomWebRequest>();
+            var request = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
             request.Create(App.SitoWeb + "regione_cantina.php", "application/x-www-form-urlencoded", "POST", -1);
             // Needs a category chosen before this page appears; id 3 gives the body "Tipologia=3".
             string body = "Tipologia=" + App.selectedItemCategoriaCA.Id_Categoria.ToString();

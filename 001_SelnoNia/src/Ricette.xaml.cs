@@ -41,7 +41,7 @@ namespace SelnoNia
         {
             Helpers.ICustomWebRequest request;
 
-            request = DependencyService.Get<Helpers.ICustomWebRequest>();
+            request = DependencyService.Get<Helpers.ICustomWebRequest>(DependencyFetchTarget.NewInstance);
 
             request.Create(App.SitoWeb + "ricette.php", "application/x-www-form-urlencoded", "POST", -1);
 

@@ -63,7 +63,7 @@ namespace SelnoNia
         #region Carica gli stati
         void loadStati()
         {
-            ICustomWebRequest request = DependencyService.Get<ICustomWebRequest>();
+            ICustomWebRequest request = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
             request.Create((App.SitoWeb + "stato_cantina.php"), "application/x-www-form-urlencoded", "POST", -1);
             string body = "Tipologia=" + App.selectedItemCategoriaCA.Id_Categoria.ToString();
             var content = Encoding.UTF8.GetBytes(body);

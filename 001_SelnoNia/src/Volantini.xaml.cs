@@ -47,7 +47,7 @@ namespace SelnoNia
 
         void loadV()
         {
-            Helpers.ICustomWebRequest request = DependencyService.Get<Helpers.ICustomWebRequest>();
+            Helpers.ICustomWebRequest request = DependencyService.Get<Helpers.ICustomWebRequest>(DependencyFetchTarget.NewInstance);
             request.Create(App.SitoWeb + "volantini.php", "application/x-www-form-urlencoded", "POST");
             Impostazioni impo = new Impostazioni();
             impo.Load();

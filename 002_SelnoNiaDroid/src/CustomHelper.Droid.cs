@@ -12,7 +12,8 @@ namespace SelnoNia.Droid
 {
     /// <summary>
     /// Holds one request and its response between calls, so Create must run before WriteToStream or
-    /// GetResponse, and one instance serves one request at a time.
+    /// GetResponse, and one instance serves one request at a time: the shared instance serves the
+    /// UI thread, and each load off it fetches one of its own (DependencyFetchTarget.NewInstance).
     /// </summary>
     public class CustomWebRequest : ICustomWebRequest
     {
