@@ -4,13 +4,14 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Xamarin.Forms.Xaml;
 using Application = Xamarin.Forms.Application;
 using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace SelnoNia
 {
-	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-	public partial class Home : global::Xamarin.Forms.ContentPage
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class Home : ContentPage
 	{
 
 		/// <summary>

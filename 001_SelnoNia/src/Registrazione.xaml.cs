@@ -23,7 +23,7 @@ namespace SelnoNia
             // bar or notch.
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
 
-            this.SetValue(NavigationPage.TitleIconProperty, (FileImageSource)"logo_top1.png");
+            NavigationPage.SetTitleIcon(this, "logo_top1.png");
         }
 
         void Registrati_Clicked(object sender, EventArgs e)
