@@ -44,7 +44,7 @@ namespace SelnoNia
         /// Amount to charge through PayPal, set before payment; PayPalOk records whether the
         /// payment succeeded.
         /// </summary>
-        public static double PayPaylAmount { get; set; }
+        public static double PayPalAmount { get; set; }
         public static bool PayPalOk { get; set; }
 
         public static bool isLoading { get; set; }

@@ -22,7 +22,7 @@ namespace SelnoNia
             this.wvPaypal.Source =
                 "https://www.paypal.com/cgi-bin/webscr?cmd=_xclick&currency_code=EUR&lc=IT" +
                 "&business=pagamenti@negozio.example" +
-                "&amount=" + App.PayPaylAmount.ToString().Replace(",", ".") +
+                "&amount=" + App.PayPalAmount.ToString().Replace(",", ".") +
                 "&item_name=" + "Prenotazione Menu N. " + conf.CodiceCarrello +
                 "&return=http://success" +
                 "&cancel_return=http://cancel";
