@@ -62,12 +62,12 @@ namespace SelnoNia
 
         private void loadCategorie()
         {
-            ICustomWebRequest CustomWebRequest = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
-            CustomWebRequest.Create(App.SitoWeb + "tipologia_cantina.php", "application/x-www-form-urlencoded");
+            ICustomWebRequest request = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
+            request.Create(App.SitoWeb + "tipologia_cantina.php", "application/x-www-form-urlencoded");
             string risposta;
             // This blocks until the response arrives, which is why the caller runs the load inside
             // Task.Run.
-            CustomWebRequest.GetResponse(out risposta);
+            request.GetResponse(out risposta);
 
             try
             {

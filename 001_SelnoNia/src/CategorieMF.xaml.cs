@@ -67,15 +67,15 @@ namespace SelnoNia
 
         void loadCategorie()
         {
-            var httpWebRequest = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
-            httpWebRequest.Create(App.SitoWeb + "tipologia_menufisso.php", "application/x-www-form-urlencoded", "POST", -1);
-            httpWebRequest.GetResponse(out string contentPost);
+            var request = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
+            request.Create(App.SitoWeb + "tipologia_menufisso.php", "application/x-www-form-urlencoded", "POST", -1);
+            request.GetResponse(out string risposta);
 
             try
             {
                 // The response body is expected to be a JSON array of categories. A parse failure
                 // lands in the catch below and shows the exception message.
-                items = JsonConvert.DeserializeObject<List<Item_CategorieMF>>(contentPost);
+                items = JsonConvert.DeserializeObject<List<Item_CategorieMF>>(risposta);
                 // Each load fills a list of its own and shows it whole, so a second size allocation
                 // never adds the rows again.
                 var righe = new List<Item_CategorieMF>();
@@ -106,8 +106,8 @@ namespace SelnoNia
             }
             catch (Exception er)
             {
-                string response = er.Message;
-                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", response, "Ok"));
+                string errore = er.Message;
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", errore, "Ok"));
             }
         }
 

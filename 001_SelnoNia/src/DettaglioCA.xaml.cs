@@ -34,18 +34,18 @@ namespace SelnoNia
         /// </summary>
         private void UpdateCarrelloItems()
         {
-            Impostazioni ImpostazioneServer = new Impostazioni();
-            ImpostazioneServer.Load();
+            Impostazioni impostazioni = new Impostazioni();
+            impostazioni.Load();
 
             //Carrello
-            if(ImpostazioneServer.Carrello_Items < 10)
+            if(impostazioni.Carrello_Items < 10)
             {
                 // Icon names run from "carrello" for an empty cart through "carrello1" to
                 // "carrello9". Any count of 10 or more shares "carrello10".
-                if (ImpostazioneServer.Carrello_Items == 0)
+                if (impostazioni.Carrello_Items == 0)
                     tbCarrello.Icon = "carrello";
                 else
-                    tbCarrello.Icon = "carrello" + ImpostazioneServer.Carrello_Items.ToString();
+                    tbCarrello.Icon = "carrello" + impostazioni.Carrello_Items.ToString();
             }
             else
             {
@@ -75,37 +75,37 @@ namespace SelnoNia
 
         private void Carrello_Clicked(object sender, EventArgs e)
         {
-            Impostazioni ImpostazioneServer = new Impostazioni();
-            ImpostazioneServer.Load();
+            Impostazioni impostazioni = new Impostazioni();
+            impostazioni.Load();
             // An empty code means no server cart exists yet. The new code is saved before
             // inserting, so later additions reuse the same cart; if none could be created, nothing
             // is added. The badge grows only when the server has stored the wine.
-            if (ImpostazioneServer.CodiceCarrello == "")
+            if (impostazioni.CodiceCarrello == "")
             {
                 //Crea Carrello
-                ImpostazioneServer.CodiceCarrello = CreateCarrello();
-                if (ImpostazioneServer.CodiceCarrello == "")
+                impostazioni.CodiceCarrello = CreateCarrello();
+                if (impostazioni.CodiceCarrello == "")
                     return;
-                ImpostazioneServer.Save();
+                impostazioni.Save();
 
                 //inserisci nel carrello
-                if (!InsertCarrello(ImpostazioneServer.CodiceCarrello))
+                if (!InsertCarrello(impostazioni.CodiceCarrello))
                     return;
 
                 // The badge counts units, not lines, so adding quantity 3 raises it by 3.
-                ImpostazioneServer.Carrello_Items+=Int32.Parse(Quantita.Text);
-                ImpostazioneServer.Save();
+                impostazioni.Carrello_Items+=Int32.Parse(Quantita.Text);
+                impostazioni.Save();
 
                 UpdateCarrelloItems();
             }
             else
             {
                 //inserisci nel carrello
-                if (!InsertCarrello(ImpostazioneServer.CodiceCarrello))
+                if (!InsertCarrello(impostazioni.CodiceCarrello))
                     return;
 
-                ImpostazioneServer.Carrello_Items += Int32.Parse(Quantita.Text);
-                ImpostazioneServer.Save();
+                impostazioni.Carrello_Items += Int32.Parse(Quantita.Text);
+                impostazioni.Save();
 
                 UpdateCarrelloItems();
             }
@@ -117,10 +117,10 @@ namespace SelnoNia
             var webRequestObj = DependencyService.Get<ICustomWebRequest>();
             // Every request is a form-encoded POST to a script under App.SitoWeb.
             webRequestObj.Create(App.SitoWeb+"crea_carrello.php", "application/x-www-form-urlencoded", "POST", -1);
-            Impostazioni ImpostazioneServer = new Impostazioni();
-            ImpostazioneServer.Load();
+            Impostazioni impostazioni = new Impostazioni();
+            impostazioni.Load();
 
-            var strPostBody = "Id_Struttura=" + ImpostazioneServer.Id_Struttura.ToString();
+            var strPostBody = "Id_Struttura=" + impostazioni.Id_Struttura.ToString();
             var bodyBytes = System.Text.Encoding.UTF8.GetBytes(strPostBody);
 
             webRequestObj.WriteToStream(bodyBytes, 0, bodyBytes.Length);

@@ -128,8 +128,8 @@ namespace SelnoNia
             webRequest.Create(App.SitoWeb + "crea_carrello.php", "application/x-www-form-urlencoded", "POST", -1);
             Impostazioni impostazioni = new Impostazioni();
             impostazioni.Load();
-            string url = "Id_Struttura=" + impostazioni.Id_Struttura.ToString();
-            byte[] byteArray = Encoding.UTF8.GetBytes(url);
+            string postData = "Id_Struttura=" + impostazioni.Id_Struttura.ToString();
+            byte[] byteArray = Encoding.UTF8.GetBytes(postData);
             webRequest.WriteToStream(byteArray, 0, byteArray.Length);
             string response;
             webRequest.GetResponse(out response);
@@ -158,8 +158,8 @@ namespace SelnoNia
             // what gets sent. Decimal commas become dots, so "12,50" is sent as "12.50". The title
             // is URL-escaped because it is free text inside a form body, and the Id_Prodotto value
             // is preceded by a space.
-            string url = "Codice_Carrello=" + CodiceCarrello + "&Tipo_Prodotto=1&Id_Prodotto= " + App.selectedItemMF.Id_MenuFisso + "&Prodotto=" + Uri.EscapeDataString(App.selectedItemMF.Titolo_MenuFisso ?? "") + "&Quantita=" + Porzioni.Text + "&Peso=" + Peso.Text.Replace(",", ".") + "&Costo=" + Costo.Text.Replace(" €", "").Replace(",", ".");
-            byte[] byteArray = Encoding.UTF8.GetBytes(url);
+            string postData = "Codice_Carrello=" + CodiceCarrello + "&Tipo_Prodotto=1&Id_Prodotto= " + App.selectedItemMF.Id_MenuFisso + "&Prodotto=" + Uri.EscapeDataString(App.selectedItemMF.Titolo_MenuFisso ?? "") + "&Quantita=" + Porzioni.Text + "&Peso=" + Peso.Text.Replace(",", ".") + "&Costo=" + Costo.Text.Replace(" €", "").Replace(",", ".");
+            byte[] byteArray = Encoding.UTF8.GetBytes(postData);
             webRequest.WriteToStream(byteArray, 0, byteArray.Length);
             string response;
             webRequest.GetResponse(out response);

@@ -31,21 +31,21 @@ namespace SelnoNia
 
 		void UpdateCarrelloItems()
 		{
-			SelnoNia.Models.Impostazioni s = new SelnoNia.Models.Impostazioni();
+			SelnoNia.Models.Impostazioni impostazioni = new SelnoNia.Models.Impostazioni();
 
-			s.Load();
+			impostazioni.Load();
 
 			// Counts of ten or more all share the "carrello10" icon; 1 to 9 map to "carrello1" to
 			// "carrello9", and zero uses the plain icon.
-			if (s.Carrello_Items < 10)
+			if (impostazioni.Carrello_Items < 10)
 			{
-				if (s.Carrello_Items == 0)
+				if (impostazioni.Carrello_Items == 0)
 				{
 					this.tbCarrello.Icon = "carrello";
 				}
 				else
 				{
-					this.tbCarrello.Icon = "carrello" + s.Carrello_Items.ToString();
+					this.tbCarrello.Icon = "carrello" + impostazioni.Carrello_Items.ToString();
 				}
 			}
 			else
@@ -94,13 +94,13 @@ namespace SelnoNia
 
 			request.WriteToStream(valuesByte, 0, valuesByte.Length);
 
-			var resposeContent = "";
+			var responseContent = "";
 
-			request.GetResponse(out resposeContent);
+			request.GetResponse(out responseContent);
 
 			try
 			{
-				items = JsonConvert.DeserializeObject<List<ItemCA>>(resposeContent);
+				items = JsonConvert.DeserializeObject<List<ItemCA>>(responseContent);
 
 				int cont = 0;
 

@@ -23,17 +23,17 @@ namespace SelnoNia
         /// </summary>
         void UpdateCarrelloItems()
         {
-            var C = new Impostazioni();
-            C.Load();
-            if (C.Carrello_Items<10)
+            var impostazioni = new Impostazioni();
+            impostazioni.Load();
+            if (impostazioni.Carrello_Items<10)
             {
-                if (C.Carrello_Items == 0)
+                if (impostazioni.Carrello_Items == 0)
                 {
                     tbCarrello.Icon = "carrello";
                 }
                 else
                 {
-                    tbCarrello.Icon = "carrello" + C.Carrello_Items.ToString();
+                    tbCarrello.Icon = "carrello" + impostazioni.Carrello_Items.ToString();
                 }
             }
             else

@@ -40,17 +40,17 @@ namespace SelnoNia
 
         private void loadON()
 		{
-            ICustomWebRequest WebRequest = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
-            WebRequest.Create(App.SitoWeb + "offerte.php", "application/x-www-form-urlencoded", "POST",-1);
+            ICustomWebRequest request = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
+            request.Create(App.SitoWeb + "offerte.php", "application/x-www-form-urlencoded", "POST",-1);
             var imp = new Models.Impostazioni();
             imp.Load();
             // The body is form-encoded to match the content type, e.g. Id_Struttura 5 gives
             // "Id_Struttura=5".
             string body = "Id_Struttura=" + imp.Id_Struttura.ToString();
             var body_bytes = Encoding.UTF8.GetBytes(body);
-            WebRequest.WriteToStream(body_bytes, 0, body_bytes.Length);
+            request.WriteToStream(body_bytes, 0, body_bytes.Length);
             string response;
-            WebRequest.GetResponse(out response);
+            request.GetResponse(out response);
             try
             {
                 items = JsonConvert.DeserializeObject<List<ItemON>>(response);
@@ -58,17 +58,17 @@ namespace SelnoNia
                 // never adds the offers again, and two loads at once never share one list.
                 var righe = new List<Item_ON>();
                 int i = 0;
-                foreach (ItemON IT in items)
+                foreach (ItemON item in items)
                 {
                     // Even positions get grey and odd ones white, so rows 0 and 2 are #eeeeee and
                     // row 1 is #ffffff.
                     if (i % 2 == 0)
                     {
-                        IT.bgColor = "#eeeeee";
+                        item.bgColor = "#eeeeee";
                     }
                     else
                     {
-                        IT.bgColor = "#ffffff";
+                        item.bgColor = "#ffffff";
                     }
                     // The bound item carries the date as dd/MM/yyyy text and prefixes App.Upload
                     // to the image and attachment paths.
@@ -76,12 +76,12 @@ namespace SelnoNia
                         new
                         Item_ON
                         {
-                            Titolo_ON = IT.Titolo_ON,
-                            Descrizione_ON = IT.Descrizione_ON,
-                            Data_ON = IT.Data_ON.ToString("dd/MM/yyyy"),
-                            Immagine_ON = App.Upload + IT.Immagine_ON,
-                            Allegato_ON = App.Upload + IT.Allegato_ON,
-                            bgColor = IT.bgColor
+                            Titolo_ON = item.Titolo_ON,
+                            Descrizione_ON = item.Descrizione_ON,
+                            Data_ON = item.Data_ON.ToString("dd/MM/yyyy"),
+                            Immagine_ON = App.Upload + item.Immagine_ON,
+                            Allegato_ON = App.Upload + item.Allegato_ON,
+                            bgColor = item.bgColor
                         }
                     );
                     i++;

@@ -61,44 +61,44 @@ namespace SelnoNia
             {
                 items = JsonConvert.DeserializeObject<List<ItemOrdine>>(responseString);
                 int index = 0;
-                foreach (ItemOrdine Ftransaction in items)
+                foreach (ItemOrdine ordine in items)
                 {
                     // Even rows get the grey background and odd rows white, so rows alternate in
                     // the list.
                     if ((int)(index % 2) == 0)
-                        Ftransaction.Testata.bgColor = "#eeeeee";
+                        ordine.Testata.bgColor = "#eeeeee";
                     else
-                        Ftransaction.Testata.bgColor = "#ffffff";
+                        ordine.Testata.bgColor = "#ffffff";
 
                     // Only TipoRC 2 counts as delivery; any other value is shown as pickup.
-                    if(Ftransaction.Testata.TipoRC == 2)
+                    if(ordine.Testata.TipoRC == 2)
                     {
-                        Ftransaction.Testata.sTipo = "Consegna: ";
+                        ordine.Testata.sTipo = "Consegna: ";
                     }
                     else
                     {
-                        Ftransaction.Testata.sTipo = "Ritiro: ";
+                        ordine.Testata.sTipo = "Ritiro: ";
                     }
-                    Ftransaction.Testata.sData = Ftransaction.Testata.Data.ToString("dd/MM/yyyy HH:mm");
+                    ordine.Testata.sData = ordine.Testata.Data.ToString("dd/MM/yyyy HH:mm");
                     // Totale and Pagato_Ordine gain the euro suffix in place, so running this loop
                     // twice on the same items would append it twice; items are reparsed on every
                     // load.
-                    Ftransaction.Testata.Totale = Ftransaction.Testata.Totale + " €";
-                    Ftransaction.Testata.Pagato_Ordine = Ftransaction.Testata.Pagato_Ordine + " €";
-                    Ftransaction.Testata.Evaso_Ordine = Ftransaction.Testata.Evaso_Ordine == "1" ? "Si" : "No";
+                    ordine.Testata.Totale = ordine.Testata.Totale + " €";
+                    ordine.Testata.Pagato_Ordine = ordine.Testata.Pagato_Ordine + " €";
+                    ordine.Testata.Evaso_Ordine = ordine.Testata.Evaso_Ordine == "1" ? "Si" : "No";
                     // Data_Ritiro is read as "yyyy-MM-dd..." and Ora_Ritiro as "HH:mm...", so
                     // "2024-03-07" with "18:30:00" becomes "07/03/2024 18:30"; shorter strings
                     // make Substring throw, which the catch below turns into an alert.
-                    Ftransaction.Testata.sDataR = Ftransaction.Testata.Data_Ritiro.Substring(8, 2) + "/" + Ftransaction.Testata.Data_Ritiro.Substring(5, 2) + "/" + Ftransaction.Testata.Data_Ritiro.Substring(0, 4) + " " + Ftransaction.Testata.Ora_Ritiro.Substring(0, 5);
+                    ordine.Testata.sDataR = ordine.Testata.Data_Ritiro.Substring(8, 2) + "/" + ordine.Testata.Data_Ritiro.Substring(5, 2) + "/" + ordine.Testata.Data_Ritiro.Substring(0, 4) + " " + ordine.Testata.Ora_Ritiro.Substring(0, 5);
                     index++;
                 }
             }
             catch (Exception e)
             {
-                var ciao = e.Message;
+                var errore = e.Message;
                 // loadOrdini runs inside Task.Run, so the alert has to be marshalled back to the
                 // UI thread.
-                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", ciao, "Ok"));
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", errore, "Ok"));
 
             }
         }

@@ -49,9 +49,9 @@ namespace SelnoNia
 
                 p.Load();
 
-                string request_headers = "Id_Utente=" + p.Id_Utente.ToString();
+                string postData = "Id_Utente=" + p.Id_Utente.ToString();
 
-                byte[] bytes_post_data = System.Text.Encoding.UTF8.GetBytes(request_headers);
+                byte[] bytes_post_data = System.Text.Encoding.UTF8.GetBytes(postData);
                 webRequest.WriteToStream(bytes_post_data, 0, bytes_post_data.Length);
                 webRequest.GetResponse(out response);
             });
@@ -83,14 +83,14 @@ namespace SelnoNia
 
             p.Load();
 
-            string request_headers = "Nome=" + Uri.EscapeDataString(Nome.Text ?? "") +
+            string postData = "Nome=" + Uri.EscapeDataString(Nome.Text ?? "") +
                 "&Cognome=" + Uri.EscapeDataString(Cognome.Text ?? "") +
                 "&Email=" + Uri.EscapeDataString(Email.Text ?? "") +
                 "&Password=" + Uri.EscapeDataString(Password.Text ?? "") +
                 "&Telefono=" + Uri.EscapeDataString(Telefono.Text ?? "") +
                 "&Id_Utente=" + p.Id_Utente.ToString();
 
-            byte[] bytes_post_data = System.Text.Encoding.UTF8.GetBytes(request_headers);
+            byte[] bytes_post_data = System.Text.Encoding.UTF8.GetBytes(postData);
             webRequest.WriteToStream(bytes_post_data, 0, bytes_post_data.Length);
             // A failed update leaves the page open and says why.
             if (!webRequest.GetResponse(out string response))

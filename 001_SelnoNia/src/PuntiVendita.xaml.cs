@@ -36,7 +36,7 @@ namespace SelnoNia
             if (listView.SelectedItem != null)
             {
 
-                var orsel = (ItemPV)listView.SelectedItem;
+                var puntoVendita = (ItemPV)listView.SelectedItem;
                 // Clearing the selection lets the same row be tapped again later.
                 listView.SelectedItem = null;
 
@@ -52,7 +52,7 @@ namespace SelnoNia
                         // The change is refused only when the cart belongs to a different point
                         // and holds at least one item. If it is the same point or the cart is
                         // empty, the tapped point is saved.
-                        if (setting.Id_Struttura != orsel.Id_Struttura && setting.Carrello_Items > 0)
+                        if (setting.Id_Struttura != puntoVendita.Id_Struttura && setting.Carrello_Items > 0)
                         {
                             await DisplayAlert("Avviso", "Hai già selezionato un punto vendita: " + GetSedeById(setting.Id_Struttura) + ", ed hai un carrello aperto su questo punto vendita. Non puoi cambiare struttura! Per farlo devi svuotare il carrello!!!", "Ok");
                             // The selection goes back to the stored point, fetched from the
@@ -62,16 +62,16 @@ namespace SelnoNia
                         else
                         {
                             // OK
-                            if (orsel.Ritiro_Struttura == 1 && orsel.Consegna_Dom == 0)
+                            if (puntoVendita.Ritiro_Struttura == 1 && puntoVendita.Consegna_Dom == 0)
                                 await DisplayAlert("Avviso", "In questo punto vendita è disponibile SOLO IL RITIRO IN SEDE.", "Ok");
                             // The three checks exclude each other. A point with both flags at 0
                             // shows no notice.
-                            if (orsel.Ritiro_Struttura == 0 && orsel.Consegna_Dom == 1)
+                            if (puntoVendita.Ritiro_Struttura == 0 && puntoVendita.Consegna_Dom == 1)
                                 await DisplayAlert("Avviso", "In questo punto vendita è disponibile SOLO LA CONSEGNA A DOMICILIO.", "Ok");
-                            if (orsel.Ritiro_Struttura == 1 && orsel.Consegna_Dom == 1)
+                            if (puntoVendita.Ritiro_Struttura == 1 && puntoVendita.Consegna_Dom == 1)
                                 await DisplayAlert("Avviso", "In questo punto vendita è disponibile SIA IL RITIRO IN SEDE CHE LA CONSEGNA A DOMICILIO.", "Ok");
 
-                            App.selectedItemPV = orsel;
+                            App.selectedItemPV = puntoVendita;
                             setting.Id_Struttura = App.selectedItemPV.Id_Struttura;
                             setting.Save();
                         }
@@ -79,14 +79,14 @@ namespace SelnoNia
                     else
                     {
                         // OK
-                        if (orsel.Ritiro_Struttura == 1 && orsel.Consegna_Dom == 0)
+                        if (puntoVendita.Ritiro_Struttura == 1 && puntoVendita.Consegna_Dom == 0)
                             await DisplayAlert("Avviso", "In questo punto vendita è disponibile SOLO IL RITIRO IN SEDE.", "Ok");
-                        if (orsel.Ritiro_Struttura == 0 && orsel.Consegna_Dom == 1)
+                        if (puntoVendita.Ritiro_Struttura == 0 && puntoVendita.Consegna_Dom == 1)
                             await DisplayAlert("Avviso", "In questo punto vendita è disponibile SOLO LA CONSEGNA A DOMICILIO.", "Ok");
-                        if (orsel.Ritiro_Struttura == 1 && orsel.Consegna_Dom == 1)
+                        if (puntoVendita.Ritiro_Struttura == 1 && puntoVendita.Consegna_Dom == 1)
                             await DisplayAlert("Avviso", "In questo punto vendita è disponibile SIA IL RITIRO IN SEDE CHE LA CONSEGNA A DOMICILIO.", "Ok");
 
-                        App.selectedItemPV = orsel;
+                        App.selectedItemPV = puntoVendita;
                         setting.Id_Struttura = App.selectedItemPV.Id_Struttura;
                         setting.Save();
                     }
@@ -99,7 +99,7 @@ namespace SelnoNia
                 {
                     // DettaglioPV gets no argument, so the tapped point reaches it through
                     // App.selectedItemPV.
-                    App.selectedItemPV = orsel;
+                    App.selectedItemPV = puntoVendita;
                     await Navigation.PushAsync(new DettaglioPV());
                 }
             }
@@ -117,14 +117,14 @@ namespace SelnoNia
             {
                 items = JsonConvert.DeserializeObject<List<ItemPV>>(strData);
                 int n = 0;
-                foreach (ItemPV itema in items)
+                foreach (ItemPV item in items)
                 {
                     // The first row (n = 0) is grey #eeeeee, the next is white, and so on. The
                     // template binds this to each row's background.
                     if ((n % 2) == 0)
-                        itema.bgColor = "#eeeeee";
+                        item.bgColor = "#eeeeee";
                     else
-                        itema.bgColor = "#ffffff";
+                        item.bgColor = "#ffffff";
                     n++;
                 }
             }
@@ -132,8 +132,8 @@ namespace SelnoNia
             {
                 // If parsing fails, items keeps its earlier contents: the last loaded list, or
                 // empty on first load. This runs inside Task.Run, so the alert goes to the UI thread.
-                string bw = ex.Message;
-                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", bw, "Ok"));
+                string errore = ex.Message;
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", errore, "Ok"));
             }
         }
 
@@ -158,8 +158,8 @@ namespace SelnoNia
             }
             catch (Exception ex)
             {
-                string bw = ex.Message;
-                DisplayAlert("Errore", bw, "Ok");
+                string errore = ex.Message;
+                DisplayAlert("Errore", errore, "Ok");
                 return ("");
             }
         }
@@ -184,8 +184,8 @@ namespace SelnoNia
             }
             catch (Exception ex)
             {
-                string bw = ex.Message;
-                DisplayAlert("Errore", bw, "Ok");
+                string errore = ex.Message;
+                DisplayAlert("Errore", errore, "Ok");
                 return null;
             }
         }

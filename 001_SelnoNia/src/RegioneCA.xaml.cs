@@ -36,20 +36,20 @@ namespace SelnoNia
 
         void UpdateCarrelloItems()
         {
-            Impostazioni i = new Impostazioni();
-            i.Load();
+            Impostazioni impostazioni = new Impostazioni();
+            impostazioni.Load();
 
             // Counts from 1 to 9 pick a numbered icon such as "carrello3"; every count of 10 or
             // more shares "carrello10".
-            if (i.Carrello_Items < 10)
+            if (impostazioni.Carrello_Items < 10)
             {
-                if (i.Carrello_Items == 0)
+                if (impostazioni.Carrello_Items == 0)
                 {
                     tbCarrello.Icon = "carrello";
                 }
                 else
                 {
-                    tbCarrello.Icon = "carrello" + i.Carrello_Items.ToString();
+                    tbCarrello.Icon = "carrello" + impostazioni.Carrello_Items.ToString();
                 }
             }
             else
@@ -87,24 +87,24 @@ namespace SelnoNia
             {
                 items = JsonConvert.DeserializeObject<List<Item_RegioneCA>>(response);
                 int i = 0;
-                foreach (Item_RegioneCA l in items)
+                foreach (Item_RegioneCA item in items)
                 {
                     // Even positions are grey and odd ones white, so the first row is grey.
                     if (i % 2 == 0)
                     {
-                        l.bgColor = "#eeeeee";
+                        item.bgColor = "#eeeeee";
                     }
                     else
                     {
-                        l.bgColor = "#ffffff";
+                        item.bgColor = "#ffffff";
                     }
 
                     _items.Add(
                         new Item_RegioneCA()
                         {
-                            Id_Regione = l.Id_Regione,
-                            Regione = l.Regione,
-                            bgColor = l.bgColor
+                            Id_Regione = item.Id_Regione,
+                            Regione = item.Regione,
+                            bgColor = item.bgColor
                         }
                     );
 
@@ -113,9 +113,8 @@ namespace SelnoNia
             }
             catch (Exception ex)
             {
-                string temp =
-                    ex.Message;
-                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", temp, "Ok"));
+                string errore = ex.Message;
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", errore, "Ok"));
 
             }
         }

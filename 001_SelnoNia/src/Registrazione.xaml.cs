@@ -96,8 +96,8 @@ namespace SelnoNia
         {
             ICustomWebRequest req = DependencyService.Get<ICustomWebRequest>();
             req.Create(App.SitoWeb + "registrazione_utente.php", "application/x-www-form-urlencoded", "POST", -1);
-            Impostazioni UtenteMod = new Impostazioni();
-            UtenteMod.Load();
+            Impostazioni impostazioni = new Impostazioni();
+            impostazioni.Load();
             
             // Each value is escaped so characters like & or = in user input cannot split the form
             // body; for example "a&b" is sent as "a%26b". Marketing consent is sent as the single
@@ -111,18 +111,18 @@ namespace SelnoNia
             "&Pubblicita=" + (Pubblicita.IsToggled ? '1':'0');
             byte[] bytes = Encoding.UTF8.GetBytes(data);
             req.WriteToStream(bytes, 0, bytes.Length);
-            string Id_Uten;
-            req.GetResponse(out Id_Uten);
+            string risposta;
+            req.GetResponse(out risposta);
             try
             {
                 // A reply that is not an integer shows the parse error and returns 0, which the
                 // caller then reports as a failed registration.
-                return int.Parse(Id_Uten);
+                return int.Parse(risposta);
             }
             catch (System.Exception e)
             {
-                string a = e.Message;
-                DisplayAlert("Errore", a, "Ok");
+                string errore = e.Message;
+                DisplayAlert("Errore", errore, "Ok");
                 return 0;
             }
            
@@ -134,13 +134,13 @@ namespace SelnoNia
         {
             ICustomWebRequest req = DependencyService.Get<ICustomWebRequest>();
             req.Create(App.SitoWeb + "update_idutente.php", "application/x-www-form-urlencoded", "POST", -1);
-            Impostazioni UtenteMod = new Impostazioni();
-            UtenteMod.Load();
+            Impostazioni impostazioni = new Impostazioni();
+            impostazioni.Load();
 
             // Pairs the given user id with the cart code stored in the local settings.
             string data =
             "Id_Utente="+ Id_Utente.ToString()+
-            "&Codice_Carrello="+UtenteMod.CodiceCarrello;
+            "&Codice_Carrello="+impostazioni.CodiceCarrello;
             byte[] bytes = Encoding.UTF8.GetBytes(data);
             req.WriteToStream(bytes, 0, bytes.Length);
             string Risposta;

@@ -77,9 +77,9 @@ namespace SelnoNia
                 }
                 catch (Exception ex)
                 {
-                    string v = ex.Message;
+                    string errore = ex.Message;
 
-                    Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", v, "Ok"));
+                    Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", errore, "Ok"));
                 }
         }
         protected override async void OnAppearing()

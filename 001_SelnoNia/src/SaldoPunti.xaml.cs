@@ -24,21 +24,21 @@ namespace SelnoNia
         /// </summary>
         void Button_Clicked(object sender, EventArgs e)
         {
-            ICustomWebRequest mC = DependencyService.Get<ICustomWebRequest>();
+            ICustomWebRequest request = DependencyService.Get<ICustomWebRequest>();
 
             // The -1 is passed straight through to the platform request; its meaning is set by the
             // ICustomWebRequest implementation.
-            mC.Create(App.SitoWeb + "saldo.php", "application/x-www-form-urlencoded", "POST", -1);
+            request.Create(App.SitoWeb + "saldo.php", "application/x-www-form-urlencoded", "POST", -1);
             // Empty entries give null Text, so they are sent as empty fields instead of throwing.
             // Escaping keeps '&', '=' and '+' in a password from splitting or altering the form
             // fields, e.g. "a&b" is sent as "a%26b".
             string postData = "user=" + Uri.EscapeDataString(User.Text ?? "") + "&pass=" + Uri.EscapeDataString(Pass.Text ?? "");
             // The escaped string is ASCII, so the byte count equals the character count.
             byte[] bytes = Encoding.UTF8.GetBytes(postData);
-            mC.WriteToStream(bytes, 0, bytes.Length);
+            request.WriteToStream(bytes, 0, bytes.Length);
             // The request and response sit outside the try, so a failure here is not caught by the
             // alert handler below.
-            mC.GetResponse(out string response);
+            request.GetResponse(out string response);
 
             try
             {

@@ -55,21 +55,21 @@ namespace SelnoNia
 
             byte[] data = Encoding.UTF8.GetBytes(postData);
             request.WriteToStream(data, 0, data.Length);
-            string respost;
-            request.GetResponse(out respost);
+            string response;
+            request.GetResponse(out response);
             try
             {
                 // The response is assumed to be a JSON array of flyers. A parse failure leaves the
                 // previous list in place and shows the message instead.
-                items = JsonConvert.DeserializeObject<List<ItemV>>(respost);
-                int i2 = 0;
+                items = JsonConvert.DeserializeObject<List<ItemV>>(response);
+                int i = 0;
                 foreach (ItemV it in items)
                 {
                     it.Immagine_Volantino = App.Upload + it.Immagine_Volantino;
                     it.Allegato_Volantino = App.Upload + it.Allegato_Volantino;
                     // Even positions get grey and odd ones white, so rows alternate starting from
                     // grey at index zero.
-                    if (i2 % 2 == 0)
+                    if (i % 2 == 0)
                     {
                         it.bgColor = "#eeeeee";
                     }
@@ -77,13 +77,13 @@ namespace SelnoNia
                     {
                         it.bgColor = "#ffffff";
                     }
-                    i2++;
+                    i++;
                 }
             }
             catch (Exception ex)
             {
-                string r = ex.Message;
-                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", r, "Ok"));
+                string errore = ex.Message;
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Errore", errore, "Ok"));
             }
         }
         protected override async void OnAppearing()
