@@ -66,7 +66,7 @@ namespace SelnoNia
                 // at 4.50 gives "13.50".
                 Costo.Text = (App.selectedItemMF.CostoPorzione_MenuFisso * porzioni).ToString("0.00");
                 Peso.Text = (App.selectedItemMF.PesoPorzione_MenuFisso  * porzioni).ToString("0.00");
-                UM.Text = (App.selectedItemMF.Descrizione_UnitaMisura);
+                UM.Text = App.selectedItemMF.Descrizione_UnitaMisura;
             }
         }
   
@@ -79,7 +79,7 @@ namespace SelnoNia
 
                 Costo.Text = (App.selectedItemMF.CostoPorzione_MenuFisso * porzioni).ToString("0.00");
                 Peso.Text = (App.selectedItemMF.PesoPorzione_MenuFisso  * porzioni).ToString("0.00");
-                UM.Text = (App.selectedItemMF.Descrizione_UnitaMisura);
+                UM.Text = App.selectedItemMF.Descrizione_UnitaMisura;
          }
 
         void Carrello_Clicked(object sender, EventArgs e)

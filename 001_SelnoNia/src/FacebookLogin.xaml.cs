@@ -102,7 +102,6 @@ namespace SelnoNia
                 {
                     case "access_token":
                         p_access_token = p_item[1];
-                        string tmp_access_tooken = p_access_token;
 
                         // A failed profile request is shown instead of leaving this handler.
                         try
@@ -110,12 +109,12 @@ namespace SelnoNia
                             using (var client = new HttpClient())
                             {
                                 client.BaseAddress = new System.Uri("https://graph.facebook.com");
-                                HttpResponseMessage response = client.GetAsync("me?fields=first_name,last_name,name,email&access_token=" + tmp_access_tooken).Result;
+                                HttpResponseMessage response = client.GetAsync("me?fields=first_name,last_name,name,email&access_token=" + p_access_token).Result;
                                 response.EnsureSuccessStatusCode();
                                 string responseBody = response.Content.ReadAsStringAsync().Result;
                                 string email = JsonConvert.DeserializeObject<FB_UserData>(responseBody).email;
 
-                                FB_Login.Source = String.Format("https://facebook.com/logout.php?access_token={0}", tmp_access_tooken);
+                                FB_Login.Source = String.Format("https://facebook.com/logout.php?access_token={0}", p_access_token);
 
                                 Navigation.PopModalAsync();
                             }

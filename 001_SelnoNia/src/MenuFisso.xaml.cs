@@ -89,7 +89,7 @@ namespace SelnoNia
             cwr.WriteToStream(contentBytes, 0, contentBytes.Length);
 
             string response;
-            bool responseCode = cwr.GetResponse(out response);
+            cwr.GetResponse(out response);
 
 
             try
@@ -100,8 +100,8 @@ namespace SelnoNia
                 {
                     // The server sends relative paths, which get the App.Upload prefix. Each load
                     // deserializes a new list, so the prefix is never added twice.
-                    item.Immagine_MenuFisso = (App.Upload + item.Immagine_MenuFisso);
-                    item.Allegato_MenuFisso = (App.Upload + item.Allegato_MenuFisso);
+                    item.Immagine_MenuFisso = App.Upload + item.Immagine_MenuFisso;
+                    item.Allegato_MenuFisso = App.Upload + item.Allegato_MenuFisso;
                     // Even positions are grey and odd ones white, counted over the full list. A
                     // filtered list keeps these colours, so neighbouring rows can match.
                     if (index % 2 == 0)

@@ -65,7 +65,7 @@ namespace SelnoNia
                 {
                     // Even rows get the grey background and odd rows white, so rows alternate in
                     // the list.
-                    if ((int)(index % 2) == 0)
+                    if (index % 2 == 0)
                         ordine.Testata.bgColor = "#eeeeee";
                     else
                         ordine.Testata.bgColor = "#ffffff";

@@ -302,7 +302,7 @@ namespace SelnoNia
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(sendString);
             restApi.WriteToStream(bytes, 0, bytes.Length);
             restApi.GetResponse(out string s);
-            Totale = 0.0f;
+            Totale = 0.0;
             try
             {
                 // Turn the Json string into a list of items

@@ -38,7 +38,7 @@ namespace SelnoNia
                 if (impostazioni.Carrello_Items == 0)
                     tbCarrello.Icon = "carrello";
                 else
-                    tbCarrello.Icon = "carrello" + (impostazioni.Carrello_Items).ToString();
+                    tbCarrello.Icon = "carrello" + impostazioni.Carrello_Items.ToString();
             }
             else tbCarrello.Icon = "carrello10";
         }
@@ -64,7 +64,7 @@ namespace SelnoNia
         void loadStati()
         {
             ICustomWebRequest request = DependencyService.Get<ICustomWebRequest>(DependencyFetchTarget.NewInstance);
-            request.Create((App.SitoWeb + "stato_cantina.php"), "application/x-www-form-urlencoded", "POST", -1);
+            request.Create(App.SitoWeb + "stato_cantina.php", "application/x-www-form-urlencoded", "POST", -1);
             string body = "Tipologia=" + App.selectedItemCategoriaCA.Id_Categoria.ToString();
             var content = Encoding.UTF8.GetBytes(body);
             request.WriteToStream(content, 0, content.Length);

@@ -127,7 +127,7 @@ namespace SelnoNia.Droid
 
         public string getExternalPath(string fileName)
         {
-            return Path.Combine(global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath.ToString(), fileName);
+            return Path.Combine(global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, fileName);
         }
 
         public string getPath(string fileName)

@@ -92,14 +92,11 @@ namespace SelnoNia.Models
                             {
                                 // The callback reads Destination again, so a destination changed
                                 // during the download decides which file gets shown.
-                                CustomImage _self = (CustomImage)sender;
-
-
-                                string[] destParts = _self.Destination.Split('/');
+                                string[] destParts = sender.Destination.Split('/');
                                 string destFileName = destParts[destParts.Length - 1];
                                 string realPath = fileHelper.getPath(destFileName);
-                                _self.Source = ImageSource.FromFile(realPath);
-                                _self.IsDownloading = false;
+                                sender.Source = ImageSource.FromFile(realPath);
+                                sender.IsDownloading = false;
                             }
                             catch (Exception)
                             {
